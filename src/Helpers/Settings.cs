@@ -114,9 +114,9 @@ namespace BarcodeScanner.Helpers
 
         public static int NewBarcodePosition
         {
-            // Stored as the integer value of InsertPosition. Reordering that enum remaps saved
+            // Stored as the integer value of NewBarcodePosition. Reordering that enum remaps saved
             // choices.
-            get => Preferences.Get("NewBarcodePosition", Convert.ToInt32(InsertPosition.First));
+            get => Preferences.Get("NewBarcodePosition", Convert.ToInt32(Helpers.NewBarcodePosition.Top));
             set => Preferences.Set("NewBarcodePosition", value);
         }
 

@@ -1015,6 +1015,11 @@ namespace BarcodeScanner.ViewModels
                 {
                     var translateExtension = new TranslateExtension();
                     translateExtension.Text = AppResources.FreeWarning;
+
+                    var message = $"{translateExtension.Text} {"\n\nCount :"} {count.ToString()}";
+
+                    await DisplayAlert("No Valid", message);
+
                     IsControlEnable = true;
                     IsBusy = false;
                     (ImportToExcelCommand as Command).ChangeCanExecute();
@@ -1105,7 +1110,8 @@ namespace BarcodeScanner.ViewModels
                             ExpiryDate = item.ExpiryDate,
                             Comment = item.Comment,
                             // 2022.08.05
-                            ModifyDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")
+                            ModifyDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                            AddInfo = item.AddInfo
                         };
                         await database.UpdateAsync(model);
                     }
@@ -1201,7 +1207,7 @@ namespace BarcodeScanner.ViewModels
                 return;
             }
 
-            // Same 50-scan free limit as SendToPC, but here the count is shown to the user.
+            // Same 50-scan free limit as SendToPC, with the count shown to the user.
             if (!Settings.IsSubValid)
             {
                 int count = await database.GetBarcodeScanCountAsync();

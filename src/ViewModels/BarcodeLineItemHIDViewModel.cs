@@ -168,7 +168,7 @@ namespace BarcodeScanner.ViewModels
 
         /// <summary>
         /// This re-orders the visible list in memory only. The database order is not changed.
-        /// SortingType.None keeps the current order untouched.
+        /// SortingType.NonSort keeps the current order untouched.
         /// </summary>
         public void ScanListSortClosedEvent(SortingType sortingType)
         {
@@ -180,7 +180,7 @@ namespace BarcodeScanner.ViewModels
 
             _sortingType = sortingType;
 
-            if (sortingType == SortingType.None)
+            if (sortingType == SortingType.NonSort)
             {
                 sortedList = lstLineItem;
             }
@@ -245,7 +245,7 @@ namespace BarcodeScanner.ViewModels
             }
 
 
-            if (sortingType != SortingType.None)
+            if (sortingType != SortingType.NonSort)
             {
                 // Clear followed by a Reset AddRange swaps in the sorted order with a single
                 // refresh.
@@ -309,6 +309,10 @@ namespace BarcodeScanner.ViewModels
                 {
                     TranslateExtension msg = new TranslateExtension();
                     msg.Text = AppResources.FreeWarning;
+
+                    string msg2 = $"{msg.Text} {"\n\nCount :"} {headerCount.ToString()}";
+
+                    await DisplayAlert("No Valid", msg2);
 
                     IsControlEnable = true;
                     IsBusy = false;
@@ -401,7 +405,7 @@ namespace BarcodeScanner.ViewModels
                         qty = StringToDouble.Instance.ConvertToDouble(item.OrderQty.ToString());
 
                         // A full model is rebuilt from the list item so UpdateAsync overwrites
-                        // every column. AddInfo is not set here.
+                        // every column.
                         BarcodeItemsModel model = new BarcodeItemsModel
                         {
                             ID = item.ID,
@@ -414,7 +418,8 @@ namespace BarcodeScanner.ViewModels
                             Location = item.Location,
                             ExpiryDate = item.ExpiryDate,
                             Comment = item.Comment,
-                            ModifyDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")
+                            ModifyDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                            AddInfo = item.AddInfo
                         };
 
                         await database.UpdateAsync(model);
@@ -976,8 +981,6 @@ namespace BarcodeScanner.ViewModels
                 return;
             }
 
-            // When an inspection-mode barcode is rejected, the method returns without restoring
-            // IsControlEnable or IsBusy.
             if (SelectedHeader.IsInspection == "Y" && SearchResult.FirstOrDefault((i) => i.Barcode == NewProduct) == null)
             {
                 if (DeviceInfo.Platform == DevicePlatform.Android)
@@ -1009,6 +1012,9 @@ namespace BarcodeScanner.ViewModels
 
                 await DisplayAlert(NewProduct, inspectMessageText.Text);
 
+                IsControlEnable = true;
+                IsBusy = false;
+                (NewProductCompletedCommand as Command).ChangeCanExecute();
                 return;
             }
 

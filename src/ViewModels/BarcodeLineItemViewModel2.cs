@@ -134,7 +134,7 @@ namespace BarcodeScanner.ViewModels
             IEnumerable<ProductListItem> result = new List<ProductListItem>();
             _sortingType = sortingType;
 
-            if (sortingType == SortingType.None)
+            if (sortingType == SortingType.NonSort)
                 result = oldReuslt;
             else if (sortingType == SortingType.BarcodeAsc)
                 result = oldReuslt.OrderBy(t => t.Barcode);
@@ -169,7 +169,7 @@ namespace BarcodeScanner.ViewModels
 
             // None keeps the current order and does not rebuild the list. It also leaves
             // _searchResult untouched and raises no change notification.
-            if (sortingType != SortingType.None)
+            if (sortingType != SortingType.NonSort)
             {
                 _searchResult.Clear();
                 // Reset raises a single refresh for the whole list rather than one notification
@@ -365,6 +365,7 @@ namespace BarcodeScanner.ViewModels
                             ExpiryDate = item.ExpiryDate,
                             Comment = item.Comment,
                             ModifyDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                            AddInfo = item.AddInfo,
                         };
 
                         await database.UpdateAsync(itemItemsModel);

@@ -154,9 +154,9 @@ namespace BarcodeScanner.ViewModels
             else
             {
                 SearchResult.Clear();
-                // Contains is ordinal and case-sensitive. An entry with a null Barcode or
-                // BarcodeName throws here.
-                List<BarcodeModel> list = _barcodeMasterList.Where(f => f.Barcode.Contains(e.NewTextValue) || f.BarcodeName.Contains(e.NewTextValue)).ToList();
+                // Contains is ordinal and case-sensitive. An entry without a BarcodeName is
+                // matched by its barcode only.
+                List<BarcodeModel> list = _barcodeMasterList.Where(f => f.Barcode.Contains(e.NewTextValue) || (f.BarcodeName?.Contains(e.NewTextValue) ?? false)).ToList();
                 if (list.Count > 0)
                 {
                     // Reset raises a single change notification for the whole batch instead of one
@@ -246,6 +246,7 @@ namespace BarcodeScanner.ViewModels
             page.NewClosedEvent += (obj) => NewClosedEvent(obj);
             page.EditClosedEvent += (obj) => EditClosedEvent(obj);
             await Application.Current.MainPage.Navigation.ShowPopupAsync(page);
+            _barcodeMasterList = await this.database.GetDataAsync<BarcodeModel>();
 
             IsControlEnable = true;
             IsBusy = false;
@@ -272,6 +273,7 @@ namespace BarcodeScanner.ViewModels
             page.EditClosedEvent += EditClosedEvent;
             page.NewClosedEvent += NewClosedEvent;
             await Application.Current.MainPage.Navigation.ShowPopupAsync(page);
+            _barcodeMasterList = await this.database.GetDataAsync<BarcodeModel>();
 
             IsControlEnable = true;
             IsBusy = false;
@@ -511,7 +513,7 @@ namespace BarcodeScanner.ViewModels
                                     });
                                 }
                             }
-                            // In delete-insert mode SearchResult is cleared before
+                            // In delete-insert mode the master is emptied before
                             // ImportBarcodeSave runs, so every row there finds no match and is
                             // inserted rather than updated.
                             if (Helpers.Settings.IsBarcodeMasterDeleteInsert)
@@ -556,25 +558,19 @@ namespace BarcodeScanner.ViewModels
                                 if (!string.IsNullOrEmpty(row[0].ToString()) && !lstClient.Exists(x => x.Barcode == row[0].ToString().Trim()))
                                 {
                                     Dictionary<int, string> addDat = new Dictionary<int, string>();
-                                    // Extra fields start at the sixth column. Each configured
-                                    // extra column advances the index whether or not it is stored,
-                                    // so the index tracks configured column order, not header
-                                    // names. Example: with three configured columns the values
-                                    // come from row[5], row[6] and row[7].
-                                    int i = 5;
+                                    // Extra fields are read by their header, the configured
+                                    // column name, wherever the sheet puts them.
                                     foreach (var item in addColumn)
                                     {
                                         // Indexing Columns by name returns null for a header the
-                                        // sheet lacks, so reading ColumnName from it then throws
-                                        // and the whole import ends in the catch below.
-                                        if (!string.IsNullOrEmpty(result.Tables[0].Columns[item.ColumnName].ColumnName))
+                                        // sheet lacks; that configured column is left out.
+                                        if (!string.IsNullOrEmpty(result.Tables[0].Columns[item.ColumnName]?.ColumnName))
                                         {
                                             // Keys are the configured column IDs, so AddInfo
                                             // stores a JSON object keyed by ID. Example:
                                             // {"3":"red","7":"L"}.
-                                            addDat.Add(item.ID, row[i].ToString());
+                                            addDat.Add(item.ID, row[item.ColumnName].ToString());
                                         }
-                                        i++;
                                     }
                                     string addsave = JsonConvert.SerializeObject(addDat);
                                     lstClient.Add(new BarcodeModel
@@ -623,10 +619,9 @@ namespace BarcodeScanner.ViewModels
             {
                 foreach (BarcodeModel item in lstClient)
                 {
-                    // Existing entries are matched against SearchResult, the filtered list on
-                    // screen, not against the database. If a search filter is active, a barcode
-                    // hidden by it is inserted again instead of updated.
-                    var bm = SearchResult.FirstOrDefault(i => i.Barcode == item.Barcode);
+                    // Existing entries are matched against the database, so a barcode hidden by
+                    // an active search filter is updated too.
+                    var bm = await this.database.GetBarcodeAsync(item.Barcode);
                     if (bm == null)
                     {
                         if (await this.database.InsertAsync(new BarcodeModel()

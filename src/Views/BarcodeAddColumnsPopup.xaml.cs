@@ -132,7 +132,7 @@ namespace BarcodeScanner.Views
             };
             var ColumnTypeWarning = new TranslateExtension
             {
-                Text = AppResources.ColumnNameInput
+                Text = AppResources.ColumnTypeInput
             };
 
             var teDuplicateColumnName = new TranslateExtension
@@ -159,14 +159,12 @@ namespace BarcodeScanner.Views
 
             if (_barcodeAddColumnModel == null)
             {
-                // The duplicate check looks up the trimmed name but the insert stores the
-                // untrimmed text, so " Price" passes when "Price" exists and is saved with its
-                // leading space.
+                // The duplicate check and the insert both use the trimmed name.
                 if ((await database.GetBarcodeColumnTypeAsync(txtColumnName.Text.Trim())) == null)
                 {
                     BarcodeAddColumnModel barcodeAddColumnModel = new BarcodeAddColumnModel
                     {
-                        ColumnName = txtColumnName.Text,
+                        ColumnName = txtColumnName.Text.Trim(),
                         ColumnType = ((pickerColumnType.SelectedItem) as TypeModel).Code,
                         RowNumber = Convert.ToInt32(RowNumber.Text)
                     };

@@ -13,6 +13,12 @@ namespace BarcodeScanner.Views
 {
     public partial class BarcodeLineItemBLEPage : ContentPage
     {
+        private BarcodeLineItemBLEPage LineItemListView;
+        private BarcodeLineItemBLEViewModel vm;
+        private Grid mainGrid;
+        private CollectionView collection;
+        private CheckBox AutoConnect;
+
         /// <summary>
         /// Builds the page in code: registers names so bindings by element name resolve, binds the
         /// title to the view model, then lays out the list in the star row with the footer in the
@@ -47,7 +53,7 @@ namespace BarcodeScanner.Views
             vm = viewModel;
 
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
-            SetBinding(TitleProperty, "PageTitle");
+            this.SetBinding(TitleProperty, "PageTitle");
             BindingContext = viewModel;
 
             var selectedState = new VisualState { Name = "Selected" };

@@ -8,7 +8,6 @@ using BarcodeScanner.Controls;
 
 namespace BarcodeScanner.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BarcodeLineItemBLEPage : ContentPage
     {
         public BarcodeLineItemBLEPage()
@@ -236,6 +235,17 @@ namespace BarcodeScanner.Views
             grid.Children.Add(separator);
 
             return grid;
+        }
+
+        private sealed class LineItemTemplate
+        {
+            internal object[] parentValues;
+            internal BarcodeLineItemBLEPage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.LoadLineItemTemplate();
+            }
         }
     }
 }

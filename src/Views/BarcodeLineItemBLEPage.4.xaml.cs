@@ -9,12 +9,10 @@ using System.Runtime.CompilerServices;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static BarcodeScanner.Views.OrderListPage;
 
 
 namespace BarcodeScanner.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BarcodeLineItemBLEPage : ContentPage
     {
         

@@ -5,6 +5,7 @@ namespace BarcodeScanner.Views
     using Syncfusion.XForms.TextInputLayout;
     using Xamarin.CommunityToolkit.Extensions;
     using Xamarin.Forms;
+    using Xamarin.Forms.Internals;
     using Xamarin.Forms.Xaml;
     using Xamarin.KeyboardHelper;
 
@@ -13,12 +14,25 @@ namespace BarcodeScanner.Views
     /// </summary>
     public partial class BarcodeLineItemHIDPage : ContentPage
     {
+        private BarcodeLineItemHIDPage LineItemListView;
+        private BarcodeLineItemHIDViewModel vm;
+        private Grid mainGrid;
+        private CollectionView collection;
+        private Entry txtNewProductIOS;
+        private ExtendedEntryBarcodeScan txtNewProductAndroid;
+
         /// <summary>
         /// Builds the page in code: the view model is created before binding, and the busy spinner
         /// shares row 1 so it overlays the input area.
         /// </summary>
         private void InitializeComponent()
         {
+            INameScope nameScope = NameScope.GetNameScope(this) ?? new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("LineItemListView", this);
+            if (StyleId == null)
+                StyleId = "LineItemListView";
+
             LineItemListView = this;
             vm = new BarcodeLineItemHIDViewModel();
 

@@ -13,8 +13,11 @@ namespace BarcodeScanner.Views
 {
     public partial class BarcodeLineItemHIDPage : ContentPage {
 
-        private sealed partial class al
+        private sealed partial class LineItemTemplateLoader
         {
+            internal object[] parentValues;
+            internal BarcodeLineItemHIDPage root;
+
             /// <summary>
             /// Builds one row of the line-item list as code. Each child is tied to its column
             /// index; columns 0 to 5 are edit, details, info, minus, quantity and plus, so changing

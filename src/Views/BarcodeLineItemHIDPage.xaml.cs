@@ -10,9 +10,11 @@ using BarcodeScanner.Models;
 using BarcodeScanner.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace BarcodeScanner.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BarcodeLineItemHIDPage : ContentPage
     {
         private ISoftwareKeyboardService _keyboardService;
@@ -34,10 +36,10 @@ namespace BarcodeScanner.Views
             vm.OnAppearing();
             switch (Settings.NewBarcodePosition)
             {
-                case (int)NewridProductPosition.Bottom:
+                case (int)NewBarcodePosition.Bottom:
                     collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepItemsInView;
                     break;
-                case (int)NewridProductPosition.Top:
+                case (int)NewBarcodePosition.Top:
                     collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepLastItemInView;
                     break;
                 // Any other setting keeps the collection view's default scroll behaviour.

@@ -9,6 +9,17 @@ namespace BarcodeScanner.Views
 {
     public partial class BarcodeLineItemView2 : ContentPage
     {
+        private BarcodeLineItemView2 LineItemListView;
+        private BarcodeLineItemViewModel2 vm;
+        private Grid mainGrid;
+        private RowDefinition MainGridRowCamera;
+        private Grid gridCamera;
+        private CameraPreview scannerControl;
+        private Label lblStatus;
+        private Label ScanCount4EA;
+        private CollectionView collection;
+        private Button BarcodeScanButton;
+
         /// <summary>
         /// Builds the page in code; bindings resolve against vm, set as BindingContext.
         /// </summary>

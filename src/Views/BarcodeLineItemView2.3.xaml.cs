@@ -6,7 +6,6 @@ using BarcodeScanner.Controls;
 
 namespace BarcodeScanner.Views
 {
-   [XamlCompilation(XamlCompilationOptions.Compile)]
    public partial class BarcodeLineItemView2 : ContentPage
    {
       /// <summary>
@@ -14,9 +13,12 @@ namespace BarcodeScanner.Views
       /// item details, instruct/location/expiry, minus, quantity, plus. The last row is a separator
       /// line.
       /// </summary>
-      private void SetLineItemTemplate()
+      private sealed class LineItemTemplate
       {
-         LineItemListView.ItemTemplate = new DataTemplate(() =>
+         internal object[] parentValues;
+         internal BarcodeLineItemView2 root;
+
+         internal object LoadDataTemplate()
          {
             // Create Views with bindings for displaying each property.
             Grid grid = new Grid { ColumnSpacing = 0, RowSpacing = 0, Padding = new Thickness(0, 0, 0, 0), Margin = new Thickness(0, 0, 0, 0) };
@@ -66,7 +68,7 @@ namespace BarcodeScanner.Views
             // The row's binding context is the line item, so page-level commands are bound through
             // the list view's BindingContext. Without that source the path would resolve against
             // the item and the command would stay null.
-            pencilTapGestureRecognition.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.LineItemEditCommand", source: LineItemListView));
+            pencilTapGestureRecognition.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("BindingContext.LineItemEditCommand", source: root.LineItemListView));
             pencilTapGestureRecognition.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
             pencilImage.GestureRecognizers.Add(pencilTapGestureRecognition);
 
@@ -87,7 +89,7 @@ namespace BarcodeScanner.Views
             TapGestureRecognizer ItemDetailsTapCommand = new TapGestureRecognizer();
             // The tap goes to the code-behind handler, not to a command. CommandParameter still
             // carries the item's ID for that handler to read.
-            ItemDetailsTapCommand.Tapped += BarcodeItem_Tapped;
+            ItemDetailsTapCommand.Tapped += root.BarcodeItem_Tapped;
             ItemDetailsTapCommand.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
             ItemDetailsTapCommand.NumberOfTapsRequired = 1;
             ItemDetailsContainerColumn1Stack.GestureRecognizers.Add(ItemDetailsTapCommand);
@@ -131,7 +133,7 @@ namespace BarcodeScanner.Views
             TapGestureRecognizer ItemDetailsExtraColumn3Col2TapCommand = new TapGestureRecognizer();
             // Taps on the instruct, location and expiry column reuse the same handler as the
             // details column, so either area selects the same item.
-            ItemDetailsExtraColumn3Col2TapCommand.Tapped += BarcodeItem_Tapped;
+            ItemDetailsExtraColumn3Col2TapCommand.Tapped += root.BarcodeItem_Tapped;
             ItemDetailsExtraColumn3Col2TapCommand.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
             ItemDetailsExtraColumn3Col2TapCommand.NumberOfTapsRequired = 1;
             ItemDetailsExtraContainerColumn3Col2Stack.GestureRecognizers.Add(ItemDetailsExtraColumn3Col2TapCommand);
@@ -175,7 +177,7 @@ namespace BarcodeScanner.Views
 
             TapGestureRecognizer minusButtonTapGestureRecognizer = new TapGestureRecognizer();
             minusButtonTapGestureRecognizer.NumberOfTapsRequired = 1;
-            minusButtonTapGestureRecognizer.Tapped += NumberButton_Tapped;
+            minusButtonTapGestureRecognizer.Tapped += root.NumberButton_Tapped;
             // Unlike the pencil and quantity commands, this path binds against the line item
             // itself, so MinusButtonCommand must be exposed by each item. NumberButton_Tapped also
             // runs on every tap.
@@ -205,15 +207,15 @@ namespace BarcodeScanner.Views
             qtyEntry.MaxLength = 6;
             // Focus and unfocus handlers are attached to every recycled cell's entry, so they must
             // find the item through the sender's binding context, not through captured state.
-            qtyEntry.Focused += new EventHandler<FocusEventArgs>(OrderQtyEntry_Focused);
-            qtyEntry.Unfocused += new EventHandler<FocusEventArgs>(OrderQtyEntry_UnFocused);
-            qtyEntry.TextChanged += new EventHandler<TextChangedEventArgs>(OrderQtyEntry_TextChanged);
+            qtyEntry.Focused += new EventHandler<FocusEventArgs>(root.OrderQtyEntry_Focused);
+            qtyEntry.Unfocused += new EventHandler<FocusEventArgs>(root.OrderQtyEntry_UnFocused);
+            qtyEntry.TextChanged += new EventHandler<TextChangedEventArgs>(root.OrderQtyEntry_TextChanged);
 
             // TextChanged is handled twice: by the code-behind handler attached above and by this
             // behaviour's command. Both run on every keystroke, so logic in one must not undo the
             // other.
             EventToCommandBehavior entryBehavior = new EventToCommandBehavior() { EventName = "TextChanged" };
-            entryBehavior.SetBinding(EventToCommandBehavior.CommandProperty, new Binding("BindingContext.OrderQtyEntryTextChangedCommand", source: LineItemListView));
+            entryBehavior.SetBinding(EventToCommandBehavior.CommandProperty, new Binding("BindingContext.OrderQtyEntryTextChangedCommand", source: root.LineItemListView));
             // Binding "." hands the whole line item to the page command, not just its ID, so the
             // command sees the item whose OrderQty just changed.
             entryBehavior.SetBinding(EventToCommandBehavior.CommandParameterProperty, new Binding("."));
@@ -234,7 +236,7 @@ namespace BarcodeScanner.Views
 
             TapGestureRecognizer plusButtonTapGestureRecognizer = new TapGestureRecognizer();
             plusButtonTapGestureRecognizer.NumberOfTapsRequired = 1;
-            plusButtonTapGestureRecognizer.Tapped += NumberButton_Tapped;
+            plusButtonTapGestureRecognizer.Tapped += root.NumberButton_Tapped;
             // Same pattern as the minus button: PlusButtonCommand resolves on the line item, and
             // NumberButton_Tapped runs as well.
             plusButtonTapGestureRecognizer.SetBinding(TapGestureRecognizer.CommandProperty, "PlusButtonCommand");
@@ -254,7 +256,7 @@ namespace BarcodeScanner.Views
 
 
             return grid;
-         });
+         }
       }
    }
 }

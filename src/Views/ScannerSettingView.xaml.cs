@@ -8,10 +8,9 @@ namespace BarcodeScanner.Views
     public partial class ScannerSettingView : ContentPage
     {
         /// <summary>
-        /// The constructor is private, so this page can only be created from inside this class,
-        /// never by XAML navigation or other code.
+        /// Created by the shell's DataTemplate and by the scan-list page's settings command.
         /// </summary>
-        private ScannerSettingView()
+        public ScannerSettingView()
         {
             this.InitializeComponent();
         }

@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using BarcodeScanner.Data;
+using BarcodeScanner.Models;
+using BarcodeScanner.Platform;
+using Xamarin.CommunityToolkit.UI.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BarcodeScanner.Tests
+{
+    /// <summary>
+    /// Starts the real App on the stand-in phone, from a fresh install's state, and plays the user.
+    /// All of a run's data lives in a temporary folder of its own.
+    /// </summary>
+    public static class TestApp
+    {
+        public static string DataFolder { get; private set; }
+
+        [ModuleInitializer]
+        internal static void PointDataFolder()
+        {
+            DataFolder = Path.Combine(Path.GetTempPath(), "barcodescanner-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataFolder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+        }
+
+        /// <summary>A fresh install: no rows, no settings, nothing shown or shared; then start.</summary>
+        public static async Task<App> StartAsync()
+        {
+            PhonePlatform.Init();
+            var database = await BarcodeDatabase.Instance;
+            await database.DeleteAllAsync<BarcodeItemsModel>();
+            await database.DeleteAllAsync<BarcodeHeaderModel>();
+            await database.DeleteAllAsync<BarcodeModel>();
+            await database.DeleteAllAsync<BarcodeAddColumnModel>();
+            Preferences.Clear();
+            File.Delete(Path.Combine(DataFolder, "properties.json"));
+            PhonePlatform.Alerts.Clear();
+            PhonePlatform.AlertAnswers.Clear();
+            PhonePlatform.ActionSheetAnswers.Clear();
+            PhonePlatform.PromptAnswers.Clear();
+            Store.Reset();
+            Share.SharedFiles.Clear();
+            Connectivity.NetworkAccess = NetworkAccess.Internet;
+            foreach (var popup in Popup.ShownPopups.ToList())
+                popup.Dismiss(null);
+            return PhonePlatform.Start();
+        }
+
+        public static Shell Shell => (Shell)Application.Current.MainPage;
+
+        /// <summary>The page the shell shows now (the top of its navigation stack).</summary>
+        public static Page CurrentPage => Shell.CurrentPage;
+
+        /// <summary>Opens a flyout item by its position and returns its page.</summary>
+        public static Page OpenFlyoutItem(int index)
+        {
+            Shell.CurrentItem = Shell.Items[index];
+            return Shell.CurrentPage;
+        }
+
+        /// <summary>Waits until the condition holds; fails the test after the timeout.</summary>
+        public static async Task WaitUntil(Func<bool> condition, int timeoutMs = 5000, string what = null)
+        {
+            var start = DateTime.UtcNow;
+            while (!condition())
+            {
+                if ((DateTime.UtcNow - start).TotalMilliseconds > timeoutMs)
+                    throw new TimeoutException("Timed out waiting" + (what == null ? "" : " for " + what));
+                await Task.Delay(20);
+            }
+        }
+
+        /// <summary>Waits for a popup of type T to be shown and returns it.</summary>
+        public static async Task<T> WaitForPopup<T>() where T : Popup
+        {
+            await WaitUntil(() => Popup.ShownPopups.OfType<T>().Any(), what: typeof(T).Name);
+            return Popup.ShownPopups.OfType<T>().Last();
+        }
+
+        /// <summary>Waits for an alert whose "title: message" contains the text.</summary>
+        public static Task WaitForAlert(string text) => WaitUntil(() => PhonePlatform.Alerts.Any(a => a.Contains(text)), what: "alert " + text);
+
+        /// <summary>Finds an element of a page or popup by its x:Name.</summary>
+        public static T Find<T>(Element root, string name) where T : Element => root.FindByName<T>(name);
+
+        /// <summary>Presses a button as the user's tap does.</summary>
+        public static void Tap(Button button) => ((IButtonController)button).SendClicked();
+    }
+}
