@@ -34,6 +34,8 @@ namespace BarcodeScanner.Platform
                 return;
             _initialized = true;
 
+            // The phone's runtime carries the legacy code pages (1252 ...) that ExcelDataReader reads with.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             Device.PlatformServices = new PlatformServices();
             Device.Info = new PhoneDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
@@ -76,6 +78,11 @@ namespace BarcodeScanner.Platform
             {
                 ShowCurrentContent(shell);
                 shell.Navigated += (sender, e) => ShowCurrentContent(shell);
+                shell.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == nameof(Shell.CurrentItem))
+                        ShowCurrentContent(shell);
+                };
             }
             app.SendStart();
             return app;
