@@ -43,18 +43,16 @@ namespace BarcodeScanner.Data
             }
         }
 
-        public Task BackupAsync(string backupPath)
+        public async Task BackupAsync(string backupPath)
         {
             try
             {
-                Database.BackupAsync(backupPath, "main");
+                await Database.BackupAsync(backupPath, "main");
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
-
-            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public async Task<IList<T>> GetDataAsync<T>()

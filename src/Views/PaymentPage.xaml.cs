@@ -16,7 +16,6 @@ namespace BarcodeScanner.Views
         public PaymentPage()
         {
             InitializeComponent();
-            ShowState();
         }
 
         protected override void OnAppearing()
