@@ -477,7 +477,9 @@ namespace BarcodeScanner.ViewModels
             {
                 // _tokenSource is shared with ConnectEvent and the timeout handler. Setting it to
                 // null lets _adapter_ScanTimeoutElapsed skip it through the null-conditional call.
-                _tokenSource.Dispose();
+                // A connect from the search popup while the commands above are being written
+                // has already disposed and cleared it, so it is skipped here too.
+                _tokenSource?.Dispose();
                 _tokenSource = null;
             }
             return;

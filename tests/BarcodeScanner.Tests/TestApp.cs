@@ -48,6 +48,9 @@ namespace BarcodeScanner.Tests
             PhonePlatform.PromptAnswers.Clear();
             Store.Reset();
             Share.SharedFiles.Clear();
+            while (await FilePicker.PickAsync() != null)
+            {
+            }
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             foreach (var popup in Popup.ShownPopups.ToList())
                 popup.Dismiss(null);
