@@ -159,86 +159,95 @@ namespace BarcodeScanner.Views
 				var addInfo = JsonConvert.DeserializeObject<Dictionary<int, string>>(barcodeModel.AddInfo);
 
 				// 〇列目からコントロール描画
-				int row = 5; // CSのDefaultが5行目から初めて
-				foreach (BarcodeAddColumnModel model in _lstBarcodeAddColumn)
-				{					
-					// 行を追加
-					grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(45) });
-
-					// ラベルを追加
-					grid.Children.Add(new Label
-					{
-						Text = model.ColumnName,
-						VerticalTextAlignment = TextAlignment.Center,
-						HorizontalTextAlignment = TextAlignment.End
-					}, 0, row);
-
-					// TEXTの場合はそのまま表示
-					if (model.ColumnType == "TEXT")
-					{
-						Entry cols = new Entry();
-
-						// 既存のカラムを表示
-						if (addInfo != null && addInfo.ContainsKey(model.ID))
-						{
-							cols.Text = addInfo[model.ID];
-						}
-
-						grid.Children.Add(cols, 1, row);
-					}
-					// NUMERICの場合は数値のみ入力可能(IsNumericは非推奨のためKeyboard.Numericにしている)
-					else if (model.ColumnType == "NUMERIC")
-					{
-						ExtendedEntryNumber colsnum = new ExtendedEntryNumber
-						{
-							Keyboard = Keyboard.Numeric,
-							ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
-							IsTextPredictionEnabled = false
-						};
-
-						// 既存のカラムを表示
-						if (addInfo != null && addInfo.ContainsKey(model.ID))
-						{
-							colsnum.Text = addInfo[model.ID];
-						}
-
-						colsnum.TextChanged += EntryNumeric_TextChanged;
-
-						grid.Children.Add(colsnum, 1, row);
-					}
-					// DATEはx年x月x日で入力を促す
-					else if (model.ColumnType == "DATE")
-					{
-						ExtendedEntryNumber colsdate = new ExtendedEntryNumber
-						{
-							Keyboard = Keyboard.Numeric,
-							Placeholder = "yyyy-mm-dd",
-							VerticalTextAlignment = TextAlignment.Center,
-							ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
-							IsTextPredictionEnabled = false
-						};
-
-						// 既存のカラムを表示
-						if (addInfo != null && addInfo.ContainsKey(model.ID))
-						{
-							colsdate.Text = addInfo[model.ID];
-						}
-
-						colsdate.Behaviors.Add(new MaskedBehavior()
-						{
-							Mask = "XXXX-XX-XX",
-							UnMaskedCharacter = 'X'
-						});
-						colsdate.Triggers.Add(new EventTrigger() { Event = "TextChanged", Actions = { new DateValidationTriggerAction() } });
-
-						grid.Children.Add(colsdate, 1, row);
-					}
-					row++;
-				}
+				AddColumnControls(grid, 5, _lstBarcodeAddColumn, addInfo); // CSのDefaultが5行目から初めて
 			});
 		}
 
-		void EntryNumeric_TextChanged(object sender, TextChangedEventArgs e)
+		/// <summary>
+		/// From the given grid row, one row per custom column: its name, and an entry for its type
+		/// holding the stored value from addInfo (keyed by column ID; may be null). EditItemPage
+		/// builds its custom columns with it too.
+		/// </summary>
+		internal static void AddColumnControls(Grid grid, int row, IList<BarcodeAddColumnModel> columns, Dictionary<int, string> addInfo)
+		{
+			foreach (BarcodeAddColumnModel model in columns)
+			{					
+				// 行を追加
+				grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(45) });
+
+				// ラベルを追加
+				grid.Children.Add(new Label
+				{
+					Text = model.ColumnName,
+					VerticalTextAlignment = TextAlignment.Center,
+					HorizontalTextAlignment = TextAlignment.End
+				}, 0, row);
+
+				// TEXTの場合はそのまま表示
+				if (model.ColumnType == "TEXT")
+				{
+					Entry cols = new Entry();
+
+					// 既存のカラムを表示
+					if (addInfo != null && addInfo.ContainsKey(model.ID))
+					{
+						cols.Text = addInfo[model.ID];
+					}
+
+					grid.Children.Add(cols, 1, row);
+				}
+				// NUMERICの場合は数値のみ入力可能(IsNumericは非推奨のためKeyboard.Numericにしている)
+				else if (model.ColumnType == "NUMERIC")
+				{
+					ExtendedEntryNumber colsnum = new ExtendedEntryNumber
+					{
+						Keyboard = Keyboard.Numeric,
+						ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
+						IsTextPredictionEnabled = false
+					};
+
+					// 既存のカラムを表示
+					if (addInfo != null && addInfo.ContainsKey(model.ID))
+					{
+						colsnum.Text = addInfo[model.ID];
+					}
+
+					colsnum.TextChanged += EntryNumeric_TextChanged;
+
+					grid.Children.Add(colsnum, 1, row);
+				}
+				// DATEはx年x月x日で入力を促す
+				else if (model.ColumnType == "DATE")
+				{
+					ExtendedEntryNumber colsdate = new ExtendedEntryNumber
+					{
+						Keyboard = Keyboard.Numeric,
+						Placeholder = "yyyy-mm-dd",
+						VerticalTextAlignment = TextAlignment.Center,
+						ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
+						IsTextPredictionEnabled = false
+					};
+
+					// 既存のカラムを表示
+					if (addInfo != null && addInfo.ContainsKey(model.ID))
+					{
+						colsdate.Text = addInfo[model.ID];
+					}
+
+					colsdate.Behaviors.Add(new MaskedBehavior()
+					{
+						Mask = "XXXX-XX-XX",
+						UnMaskedCharacter = 'X'
+					});
+					colsdate.Triggers.Add(new EventTrigger() { Event = "TextChanged", Actions = { new DateValidationTriggerAction() } });
+
+					grid.Children.Add(colsdate, 1, row);
+				}
+				row++;
+			}
+		}
+
+		static void EntryNumeric_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			if (!Settings.DecimalPoint && !string.IsNullOrWhiteSpace(e.NewTextValue))
 			{

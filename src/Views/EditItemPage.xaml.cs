@@ -4,16 +4,13 @@ using System.Linq;
 
 using Xamarin.Forms;
 using Xamarin.CommunityToolkit.UI.Views;
-using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.CommunityToolkit.ObjectModel;
 
 using Newtonsoft.Json;
 
 using BarcodeScanner.Models;
 using BarcodeScanner.Data;
-using BarcodeScanner.Controls;
 using BarcodeScanner.Converts;
-using BarcodeScanner.Triggers;
 using BarcodeScanner.Helpers;
 
 // スキャン行の編集画面
@@ -64,87 +61,8 @@ namespace BarcodeScanner.Views
                 // An empty AddInfo deserializes to null, hence the null checks on addInfo below.
                 var addInfo = JsonConvert.DeserializeObject<Dictionary<int, string>>(_item.AddInfo ?? "");
 
-                // 〇列目からコントロール描画
-                int row = 7; // 固定項目の次の7行目から
-                foreach (BarcodeAddColumnModel model in _lstBarcodeAddColumn)
-                {
-                    // 行を追加
-                    grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(45) });
-
-                    // ラベルを追加
-                    grid.Children.Add(new Label
-                    {
-                        Text = model.ColumnName,
-                        VerticalTextAlignment = TextAlignment.Center,
-                        HorizontalTextAlignment = TextAlignment.End
-                    }, 0, row);
-
-                    // TEXTの場合はそのまま表示
-                    if (model.ColumnType == "TEXT")
-                    {
-                        Entry cols = new Entry
-                        {
-                            ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
-                            IsTextPredictionEnabled = false
-                        };
-
-                        // 既存のカラムを表示
-                        if (addInfo != null && addInfo.ContainsKey(model.ID))
-                        {
-                            cols.Text = addInfo[model.ID];
-                        }
-
-                        grid.Children.Add(cols, 1, row);
-                    }
-                    // NUMERICの場合は数値のみ入力可能
-                    else if (model.ColumnType == "NUMERIC")
-                    {
-                        ExtendedEntryNumber colsnum = new ExtendedEntryNumber
-                        {
-                            Keyboard = Keyboard.Numeric,
-                            ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
-                            IsTextPredictionEnabled = false
-                        };
-
-                        // 既存のカラムを表示
-                        if (addInfo != null && addInfo.ContainsKey(model.ID))
-                        {
-                            colsnum.Text = addInfo[model.ID];
-                        }
-
-                        colsnum.TextChanged += EntryNumeric_TextChanged;
-
-                        grid.Children.Add(colsnum, 1, row);
-                    }
-                    // DATEはyyyy-mm-ddで入力を促す
-                    else if (model.ColumnType == "DATE")
-                    {
-                        ExtendedEntryNumber colsdate = new ExtendedEntryNumber
-                        {
-                            Keyboard = Keyboard.Numeric,
-                            Placeholder = "yyyy-mm-dd",
-                            VerticalTextAlignment = TextAlignment.Center,
-                            ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
-                            IsTextPredictionEnabled = false
-                        };
-
-                        // 既存のカラムを表示
-                        if (addInfo != null && addInfo.ContainsKey(model.ID))
-                        {
-                            colsdate.Text = addInfo[model.ID];
-                        }
-
-                        colsdate.Behaviors.Add(new MaskedBehavior()
-                        {
-                            Mask = "XXXX-XX-XX",
-                            UnMaskedCharacter = 'X'
-                        });
-                        colsdate.Triggers.Add(new EventTrigger() { Event = "TextChanged", Actions = { new DateValidationTriggerAction() } });
-
-                        grid.Children.Add(colsdate, 1, row);
-                    }
-                    row++;
-                }
+                // 〇列目からコントロール描画 (固定項目の次の7行目から)
+                BarcodeMasterInput.AddColumnControls(grid, 7, _lstBarcodeAddColumn, addInfo);
             });
         }
 
@@ -159,16 +77,6 @@ namespace BarcodeScanner.Views
 
             bool isValid = Settings.DecimalPoint ? Double.TryParse(e.NewTextValue, out _) : Int32.TryParse(e.NewTextValue, out _);
             ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
-        }
-
-        void EntryNumeric_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            if (!Settings.DecimalPoint && !string.IsNullOrWhiteSpace(e.NewTextValue))
-            {
-                var isValid = e.NewTextValue.ToCharArray().All(x => char.IsDigit(x)); //Make sure all characters are numbers
-
-                ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
-            }
         }
 
         void Cancel_Clicked(object sender, EventArgs e)
