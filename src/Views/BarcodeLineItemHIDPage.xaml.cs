@@ -10,11 +10,9 @@ using BarcodeScanner.Models;
 using BarcodeScanner.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace BarcodeScanner.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BarcodeLineItemHIDPage : ContentPage
     {
         private ISoftwareKeyboardService _keyboardService;
