@@ -193,10 +193,10 @@ namespace BarcodeScanner.Tests
     static class ScanListUi
     {
         /// <summary>A stored list with the given number of scanned lines.</summary>
-        public static async Task<int> AddList(string title, string headerDate, int lines)
+        public static async Task<int> AddList(string title, string headerDate, int lines, string isInspection = null)
         {
             var database = await BarcodeDatabase.Instance;
-            var id = await database.InsertAsync(new BarcodeHeaderModel { Title = title, HeaderDate = headerDate, CreateDate = DateTime.Now });
+            var id = await database.InsertAsync(new BarcodeHeaderModel { Title = title, HeaderDate = headerDate, CreateDate = DateTime.Now, IsInspection = isInspection });
             await database.InsertAllAsync(Enumerable.Range(1, lines).Select(i => new BarcodeItemsModel { HeaderID = id, Barcode = i.ToString("D4"), OrderQty = 1 }));
             return id;
         }

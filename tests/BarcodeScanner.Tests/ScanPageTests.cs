@@ -69,10 +69,7 @@ namespace BarcodeScanner.Tests
         {
             await TestApp.StartAsync();
             var database = await BarcodeDatabase.Instance;
-            var id = await ScanListUi.AddList("Shelf A", null, 1);
-            var header = await database.GetDataAsync<BarcodeHeaderModel>(id);
-            header.IsInspection = "Y";
-            await database.UpdateAsync(header);
+            var id = await ScanListUi.AddList("Shelf A", null, 1, "Y");
             var page = await ScanPageUi.OpenList(id, "10");
 
             ScanPageUi.Camera(page).OnBarcodeDetected("9999");
@@ -292,11 +289,7 @@ namespace BarcodeScanner.Tests
         public async Task Hid_inspection_refusal_leaves_the_page_enabled()
         {
             await TestApp.StartAsync();
-            var database = await BarcodeDatabase.Instance;
-            var id = await ScanListUi.AddList("Shelf A", null, 1);
-            var header = await database.GetDataAsync<BarcodeHeaderModel>(id);
-            header.IsInspection = "Y";
-            await database.UpdateAsync(header);
+            var id = await ScanListUi.AddList("Shelf A", null, 1, "Y");
             var page = await ScanPageUi.OpenList(id, "20");
             var vm = (BarcodeLineItemHIDViewModel)page.BindingContext;
 
