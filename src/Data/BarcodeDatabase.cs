@@ -385,15 +385,15 @@ namespace BarcodeScanner.Data
             // batch inserted.
             return Database.InsertAllAsync(item, typeof(T), true);
         }
-        public Task<int> UpdateAsync<T>(T item)
+        public async Task<int> UpdateAsync<T>(T item)
         {
             try
             {
-                return Database.UpdateAsync(item, typeof(T));
+                return await Database.UpdateAsync(item, typeof(T));
             }
             catch
             {
-                return Task.FromResult(-1);
+                return -1;
             }
 
         }

@@ -477,6 +477,8 @@ namespace BarcodeScanner.ViewModels
             SelectedItem = obj;
             _collectionView.SelectedItem = obj;
 
+            // The list's rows carry no group name; the popup shows the one stored with the list.
+            obj.GroupName = (await database.GetDataAsync<BarcodeHeaderModel>(obj.ID)).GroupName;
             var editView = new EditHeaderPage(obj, "EDIT");
             editView.ClosedEditEvent += ClosedEditEvent;
             // The popup's result arrives through ClosedEditEvent. Controls come back once the

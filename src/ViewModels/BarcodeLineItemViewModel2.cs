@@ -211,12 +211,12 @@ namespace BarcodeScanner.ViewModels
         }
 
         /// <summary>
-        /// Async void because this is an event handler. Null or empty input is ignored, and
-        /// surrounding whitespace is trimmed before the barcode is stored.
+        /// Async void because this is an event handler. Null, empty or blank input is ignored,
+        /// and surrounding whitespace is trimmed before the barcode is stored.
         /// </summary>
         public async void NewBarcodeInsertCompleted(string newBarcode)
         {
-            if (!string.IsNullOrEmpty(newBarcode))
+            if (!string.IsNullOrWhiteSpace(newBarcode))
             {
                 await NewProductCompleted(newBarcode.Trim());
             }

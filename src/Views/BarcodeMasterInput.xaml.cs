@@ -269,8 +269,9 @@ namespace BarcodeScanner.Views
 
 		async void Okay_Clicked(object sender, EventArgs e)
 		{
-			// Only the barcode is required; the other master fields may be saved empty or null.
-			if (string.IsNullOrEmpty(barocde.Text))
+			// Only the barcode is required, and blanks alone are none; the other master fields may
+			// be saved empty or null.
+			if (string.IsNullOrWhiteSpace(barocde.Text))
 			{
 				await Application.Current.MainPage.DisplayAlert("Barcode", "Please Input Barcode", "OK");
 				return;

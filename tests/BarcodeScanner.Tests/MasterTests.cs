@@ -45,7 +45,7 @@ namespace BarcodeScanner.Tests
         }
 
         [Fact]
-        public async Task New_barcode_with_custom_column_values_is_stored_listed_and_found_and_an_empty_barcode_is_refused()
+        public async Task New_barcode_with_custom_column_values_is_stored_listed_and_found_and_an_empty_or_blank_barcode_is_refused()
         {
             await TestApp.StartAsync();
             var color = await MasterUi.SeedColumn("Color", "TEXT", 1);
@@ -56,6 +56,9 @@ namespace BarcodeScanner.Tests
 
             TestApp.Tap(MasterUi.Button(popup, "OK"));
             await TestApp.WaitForAlert("Barcode: Please Input Barcode");
+            popup.FindByName<Entry>("barocde").Text = "  ";
+            TestApp.Tap(MasterUi.Button(popup, "OK"));
+            await TestApp.WaitUntil(() => PhonePlatform.Alerts.Count(a => a == "Barcode: Please Input Barcode") == 2, what: "blank refused");
             Assert.Contains(popup, Popup.ShownPopups);
 
             popup.FindByName<Entry>("barocde").Text = " 4901 ";
@@ -284,6 +287,14 @@ namespace BarcodeScanner.Tests
             TestApp.Tap(MasterUi.Button(popup, "OKAY"));
             await TestApp.WaitUntil(() => columns.SearchResult.Count == 2 && columns.SearchResult[1].ColumnName == "Colour", what: "edited column");
             Assert.Equal(new[] { "2 Qty NUMERIC", "3 Colour TEXT" }, columns.SearchResult.Select(c => c.RowNumber + " " + c.ColumnName + " " + c.ColumnType));
+
+            // Renaming to another column's name stores nothing, and the app goes on.
+            columns.EditTappedCommand.Execute(columns.SearchResult[1]);
+            popup = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
+            popup.FindByName<Entry>("txtColumnName").Text = "Qty";
+            TestApp.Tap(MasterUi.Button(popup, "OKAY"));
+            await TestApp.WaitUntil(() => !Popup.ShownPopups.Contains(popup) && columns.IsControlEnable, what: "rename refused");
+            Assert.Equal(new[] { "Qty", "Colour" }, (await (await BarcodeDatabase.Instance).GetBarcodeColumnAsync()).Select(c => c.ColumnName));
 
             columns.DeleteTappedCommand.Execute(columns.SearchResult[0]);
             await TestApp.WaitUntil(() => columns.SearchResult.Count == 1, what: "column removed");

@@ -52,11 +52,14 @@ namespace BarcodeScanner.Tests
         }
 
         [Fact]
-        public async Task Edit_list_saves_title_group_and_inspection_and_cancel_saves_nothing()
+        public async Task Edit_list_shows_the_stored_group_saves_title_and_inspection_keeping_it_and_cancel_saves_nothing()
         {
             await TestApp.StartAsync();
             var database = await BarcodeDatabase.Instance;
             var id = await ScanListUi.AddList("Shelf A", Today, 2);
+            var header = await database.GetDataAsync<BarcodeHeaderModel>(id);
+            header.GroupName = "Store 1";
+            await database.UpdateAsync(header);
             var (page, vm) = await OpenScanLists();
             var listed = vm.SearchResult.Single();
 
@@ -68,15 +71,14 @@ namespace BarcodeScanner.Tests
 
             ScanListUi.TapRowImage(page, listed, ScanListUi.Edit);
             popup = await TestApp.WaitForPopup<EditHeaderPage>();
-            Assert.Equal("Shelf A", popup.FindByName<Entry>("txtTitle").Text);
+            Assert.Equal(("Shelf A", "Store 1"), (popup.FindByName<Entry>("txtTitle").Text, popup.FindByName<Entry>("txtGroupName").Text));
             popup.FindByName<Entry>("txtTitle").Text = "Shelf B";
-            popup.FindByName<Entry>("txtGroupName").Text = "Store 2";
             popup.FindByName<Switch>("swInspection").IsToggled = true;
             TestApp.Tap(ScanListUi.Button(popup, "OK"));
             await TestApp.WaitUntil(() => vm.SearchResult[0].Title == "Shelf B");
 
             var stored = await database.GetDataAsync<BarcodeHeaderModel>(id);
-            Assert.Equal(("Shelf B", "Store 2", "Y"), (stored.Title, stored.GroupName, stored.IsInspection));
+            Assert.Equal(("Shelf B", "Store 1", "Y"), (stored.Title, stored.GroupName, stored.IsInspection));
             var row = vm.SearchResult.Single();
             Assert.Equal((id, listed.CreateDate, 2, "(2)Shelf B"), (row.ID, row.CreateDate, row.ItemCount, row.DisplayName));
         }

@@ -79,7 +79,7 @@ namespace BarcodeScanner.Tests
         }
 
         [Fact]
-        public async Task Camera_manual_input_adds_the_typed_barcode()
+        public async Task Camera_manual_input_adds_the_typed_barcode_and_ignores_blanks()
         {
             await TestApp.StartAsync();
             var id = await ScanListUi.AddList("Shelf A", null, 0);
@@ -87,6 +87,13 @@ namespace BarcodeScanner.Tests
 
             TestApp.Tap(ScanPageUi.Button(page, "Input"));
             var popup = await TestApp.WaitForPopup<BarcodeLineItemManualInputView>();
+            popup.FindByName<Entry>("txtBarcode").Text = "   ";
+            TestApp.Tap(ScanListUi.Button(popup, "OK"));
+            await TestApp.WaitUntil(() => !Popup.ShownPopups.Contains(popup) && ((ViewModelBase)page.BindingContext).IsControlEnable, what: "blank input closed");
+            Assert.Empty(ScanPageUi.Lines(page));
+
+            TestApp.Tap(ScanPageUi.Button(page, "Input"));
+            popup = await TestApp.WaitForPopup<BarcodeLineItemManualInputView>();
             popup.FindByName<Entry>("txtBarcode").Text = " 4901 ";
             TestApp.Tap(ScanListUi.Button(popup, "OK"));
 
