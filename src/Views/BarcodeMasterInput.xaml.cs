@@ -164,6 +164,39 @@ namespace BarcodeScanner.Views
 		}
 
 		/// <summary>
+		/// The values in the custom-column rows that start at grid row lastRow, keyed by column ID.
+		/// EditItemPage reads its custom columns with it too.
+		/// </summary>
+		internal static Dictionary<int, string> ColumnValues(Grid grid, int lastRow, IList<BarcodeAddColumnModel> columns)
+		{
+			// 付加情報作成(カラムID、入力した値、付加情報自体の保存Format: {"123": "50"})
+			Dictionary<int, string> addValue = new Dictionary<int, string>();
+			foreach (BarcodeAddColumnModel model in columns)
+			{
+				Console.WriteLine(string.Format("{0} {1}", model.RowNumber, model.ColumnName));
+				// Extra-field values are found by grid position, not by reference: the control in
+				// column 1 of row lastRow + n belongs to the n-th column model. This holds only while
+				// the constructors add exactly one row per model, in the same list order, starting
+				// at lastRow.
+				var vControlHold = grid.Children
+							.Where(c => Grid.GetRow(c) == lastRow && Grid.GetColumn(c) == 1)
+							.ElementAtOrDefault(0);
+				// A column whose type is not TEXT, NUMERIC or DATE gets no input control, so it is
+				// left out of the saved JSON.
+				if (vControlHold != null)
+				{
+					Console.WriteLine(((Entry)vControlHold).Text);
+					// Keys are column IDs, so the JSON reads like {"123": "50"}; a null Text is
+					// stored as null.
+					addValue.Add(model.ID, ((Entry)vControlHold).Text);
+				}
+				lastRow++;
+			}
+
+			return addValue;
+		}
+
+		/// <summary>
 		/// From the given grid row, one row per custom column: its name, and an entry for its type
 		/// holding the stored value from addInfo (keyed by column ID; may be null). EditItemPage
 		/// builds its custom columns with it too.
@@ -277,30 +310,8 @@ namespace BarcodeScanner.Views
 				return;
 			}
 
-			// 付加情報作成(カラムID、入力した値、付加情報自体の保存Format: {"123": "50"})
-			var lastRow = 5; // CSのDefaultが5行目から初めて
-			Dictionary<int, string> addValue = new Dictionary<int, string>();
-			foreach (BarcodeAddColumnModel model in _lstBarcodeAddColumn)
-			{
-				Console.WriteLine(string.Format("{0} {1}", model.RowNumber, model.ColumnName));
-				// Extra-field values are found by grid position, not by reference: the control in
-				// column 1 of row 5 + n belongs to the n-th column model. This holds only while
-				// the constructors add exactly one row per model, in the same list order, starting
-				// at row 5.
-				var vControlHold = grid.Children
-							.Where(c => Grid.GetRow(c) == lastRow && Grid.GetColumn(c) == 1)
-							.ElementAtOrDefault(0);
-				// A column whose type is not TEXT, NUMERIC or DATE gets no input control, so it is
-				// left out of the saved JSON.
-				if (vControlHold != null)
-				{
-					Console.WriteLine(((Entry)vControlHold).Text);
-					// Keys are column IDs, so the JSON reads like {"123": "50"}; a null Text is
-					// stored as null.
-					addValue.Add(model.ID, ((Entry)vControlHold).Text);
-				}
-				lastRow++;
-			}
+			// 付加情報作成 (CSのDefaultが5行目から初めて)
+			Dictionary<int, string> addValue = ColumnValues(grid, 5, _lstBarcodeAddColumn);
 
 			var jsonString = JsonConvert.SerializeObject(addValue);
 

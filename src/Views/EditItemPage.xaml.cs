@@ -87,20 +87,7 @@ namespace BarcodeScanner.Views
         async void Okay_Clicked(object sender, EventArgs e)
         {
             // 付加情報作成(カラムID、入力した値、付加情報自体の保存Format: {"123": "50"})
-            var lastRow = 7;
-            Dictionary<int, string> addValue = new Dictionary<int, string>();
-            foreach (BarcodeAddColumnModel model in _lstBarcodeAddColumn)
-            {
-                // The control in column 1 of row 7 + n belongs to the n-th column model.
-                var vControlHold = grid.Children
-                            .Where(c => Grid.GetRow(c) == lastRow && Grid.GetColumn(c) == 1)
-                            .ElementAtOrDefault(0);
-                if (vControlHold != null)
-                {
-                    addValue.Add(model.ID, ((Entry)vControlHold).Text);
-                }
-                lastRow++;
-            }
+            var addValue = BarcodeMasterInput.ColumnValues(grid, 7, _lstBarcodeAddColumn);
 
             BarcodeItemsModel itemsModel = new BarcodeItemsModel
             {
