@@ -31,7 +31,7 @@ namespace BarcodeScanner.Tests
                                 new BarcodeModel { Barcode = "5000" });
 
             var (page, viewModel) = await MasterUi.OpenMaster(3);
-            var search = MasterUi.Descendants(page).OfType<SearchBar>().Single();
+            var search = TestApp.Descendants(page).OfType<SearchBar>().Single();
 
             search.Text = "Pe";
             Assert.Equal(new[] { "4901" }, MasterUi.Shown(viewModel));
@@ -54,10 +54,10 @@ namespace BarcodeScanner.Tests
             viewModel.NewBarcodeViewCommand.Execute(null);
             var popup = await MasterUi.WaitForMasterInput(1);
 
-            TestApp.Tap(MasterUi.Button(popup, "OK"));
+            TestApp.Tap(ScanListUi.Button(popup, "OK"));
             await TestApp.WaitForAlert("Barcode: Please Input Barcode");
             popup.FindByName<Entry>("barocde").Text = "  ";
-            TestApp.Tap(MasterUi.Button(popup, "OK"));
+            TestApp.Tap(ScanListUi.Button(popup, "OK"));
             await TestApp.WaitUntil(() => PhonePlatform.Alerts.Count(a => a == "Barcode: Please Input Barcode") == 2, what: "blank refused");
             Assert.Contains(popup, Popup.ShownPopups);
 
@@ -67,7 +67,7 @@ namespace BarcodeScanner.Tests
             popup.FindByName<Entry>("location").Text = "A-1";
             popup.FindByName<Entry>("Comment").Text = "blue ink";
             MasterUi.CustomEntry(popup, "Color").Text = "Red";
-            TestApp.Tap(MasterUi.Button(popup, "OK"));
+            TestApp.Tap(ScanListUi.Button(popup, "OK"));
             await TestApp.WaitUntil(() => viewModel.SearchResult.Count == 1, what: "new barcode listed");
 
             var stored = await (await BarcodeDatabase.Instance).GetBarcodeAsync("4901");
@@ -77,7 +77,7 @@ namespace BarcodeScanner.Tests
             Assert.DoesNotContain(popup, Popup.ShownPopups);
 
             // The search finds the barcode just added.
-            MasterUi.Descendants(page).OfType<SearchBar>().Single().Text = "Pen";
+            TestApp.Descendants(page).OfType<SearchBar>().Single().Text = "Pen";
             Assert.Equal(new[] { "4901" }, MasterUi.Shown(viewModel));
         }
 
@@ -97,7 +97,7 @@ namespace BarcodeScanner.Tests
 
             popup.FindByName<Entry>("barcodeName").Text = "Gel pen";
             MasterUi.CustomEntry(popup, "Color").Text = "Blue";
-            TestApp.Tap(MasterUi.Button(popup, "OK"));
+            TestApp.Tap(ScanListUi.Button(popup, "OK"));
             await TestApp.WaitUntil(() => viewModel.SearchResult[0].BarcodeName == "Gel pen", what: "edited row");
 
             var stored = await (await BarcodeDatabase.Instance).GetBarcodeAsync("4901");
@@ -105,7 +105,7 @@ namespace BarcodeScanner.Tests
             Assert.Equal("Office", stored.Category);
             Assert.Equal("Blue", JsonConvert.DeserializeObject<Dictionary<int, string>>(stored.AddInfo)[color.ID]);
             Assert.Single(await (await BarcodeDatabase.Instance).GetDataAsync<BarcodeModel>());
-            MasterUi.Descendants(page).OfType<SearchBar>().Single().Text = "Gel";
+            TestApp.Descendants(page).OfType<SearchBar>().Single().Text = "Gel";
             Assert.Equal(new[] { "4901" }, MasterUi.Shown(viewModel));
         }
 
@@ -176,7 +176,7 @@ namespace BarcodeScanner.Tests
 
             // More than five: the custom columns by their header; one the sheet lacks is left out.
             // A barcode the search hides is still updated, not inserted again.
-            MasterUi.Descendants(page).OfType<SearchBar>().Single().Text = "Ink";
+            TestApp.Descendants(page).OfType<SearchBar>().Single().Text = "Ink";
             await MasterUi.Import(viewModel, "Insert Count : 0\nUpdate Count : 1",
                 new[] { "Barcode", "BarcodeName", "Category", "Location", "Comment", "Size" },
                 new[] { "4901", "Pen", "Office", "A-1", "", "L" });
@@ -259,10 +259,10 @@ namespace BarcodeScanner.Tests
             columns.NewColumnCommand.Execute(null);
             var popup = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
             popup.FindByName<Entry>("txtColumnName").Text = "Weight";
-            TestApp.Tap(MasterUi.Button(popup, "OKAY"));
+            TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
             await TestApp.WaitForAlert("Add Column: Please select a column type.");
             Assert.Contains(popup, Popup.ShownPopups);
-            TestApp.Tap(MasterUi.Button(popup, "Cancel"));
+            TestApp.Tap(ScanListUi.Button(popup, "Cancel"));
             Assert.Equal(4, (await (await BarcodeDatabase.Instance).GetBarcodeColumnAsync()).Count);
         }
 
@@ -284,7 +284,7 @@ namespace BarcodeScanner.Tests
             Assert.False(type.IsEnabled);
             popup.FindByName<Entry>("txtColumnName").Text = "Colour";
             popup.FindByName<Entry>("RowNumber").Text = "3";
-            TestApp.Tap(MasterUi.Button(popup, "OKAY"));
+            TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
             await TestApp.WaitUntil(() => columns.SearchResult.Count == 2 && columns.SearchResult[1].ColumnName == "Colour", what: "edited column");
             Assert.Equal(new[] { "2 Qty NUMERIC", "3 Colour TEXT" }, columns.SearchResult.Select(c => c.RowNumber + " " + c.ColumnName + " " + c.ColumnType));
 
@@ -292,7 +292,7 @@ namespace BarcodeScanner.Tests
             columns.EditTappedCommand.Execute(columns.SearchResult[1]);
             popup = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
             popup.FindByName<Entry>("txtColumnName").Text = "Qty";
-            TestApp.Tap(MasterUi.Button(popup, "OKAY"));
+            TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
             await TestApp.WaitUntil(() => !Popup.ShownPopups.Contains(popup) && columns.IsControlEnable, what: "rename refused");
             Assert.Equal(new[] { "Qty", "Colour" }, (await (await BarcodeDatabase.Instance).GetBarcodeColumnAsync()).Select(c => c.ColumnName));
 
@@ -361,7 +361,7 @@ namespace BarcodeScanner.Tests
         public static async Task<BarcodeAddColumnsViewModel> OpenCustomColumns()
         {
             var (page, _) = await OpenMaster(0);
-            TestApp.Tap(Descendants(page).OfType<Button>().Single());
+            TestApp.Tap(TestApp.Descendants(page).OfType<Button>().Single());
             await TestApp.WaitUntil(() => TestApp.CurrentPage is BarcodeAddColumnsView, what: "custom columns page");
             return (BarcodeAddColumnsViewModel)TestApp.CurrentPage.BindingContext;
         }
@@ -373,7 +373,7 @@ namespace BarcodeScanner.Tests
             popup.FindByName<Entry>("RowNumber").Text = row;
             popup.FindByName<Entry>("txtColumnName").Text = name;
             popup.FindByName<Picker>("pickerColumnType").SelectedIndex = type;
-            TestApp.Tap(Button(popup, "OKAY"));
+            TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
             await TestApp.WaitUntil(() => !Popup.ShownPopups.Contains(popup), what: "column popup closed");
         }
 
@@ -422,15 +422,5 @@ namespace BarcodeScanner.Tests
             Enumerable.Range(0, count).Select(c => row.GetCell(c)?.StringCellValue ?? "").ToArray();
 
         public static string[] Shown(BarcodeMasterViewModel viewModel) => viewModel.SearchResult.Select(b => b.Barcode).ToArray();
-
-        public static Button Button(Popup popup, string text) => Descendants(popup.Content).OfType<Button>().Single(b => b.Text == text);
-
-        public static IEnumerable<Element> Descendants(Element root)
-        {
-            yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren.ToList())
-                foreach (var element in Descendants(child))
-                    yield return element;
-        }
     }
 }

@@ -212,19 +212,11 @@ namespace BarcodeScanner.Tests
             var row = (View)page.FindByName<CollectionView>("collection").ItemTemplate.CreateContent();
             row.Parent = page;
             row.BindingContext = item;
-            var tapped = Descendants(row).OfType<Image>().Single(i => Grid.GetColumn(i) == column);
+            var tapped = TestApp.Descendants(row).OfType<Image>().Single(i => Grid.GetColumn(i) == column);
             ((TapGestureRecognizer)tapped.GestureRecognizers[0]).SendTapped(tapped);
         }
 
-        public static Button Button(Popup popup, string text) => Descendants(popup.Content).OfType<Button>().Single(b => b.Text == text);
-
-        static IEnumerable<Element> Descendants(Element element)
-        {
-            yield return element;
-            foreach (var child in ((IElementController)element).LogicalChildren)
-                foreach (var d in Descendants(child))
-                    yield return d;
-        }
+        public static Button Button(Popup popup, string text) => TestApp.Descendants(popup.Content).OfType<Button>().Single(b => b.Text == text);
 
         /// <summary>The sheet's rows as the texts of their cells.</summary>
         public static List<string[]> ReadSheet(string path, string sheetName)

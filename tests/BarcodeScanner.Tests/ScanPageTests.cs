@@ -333,12 +333,12 @@ namespace BarcodeScanner.Tests
 
         public static CameraPreview Camera(Page page) => page.FindByName<CameraPreview>("scannerControl");
 
-        public static Button Button(Page page, string text) => Descendants(page).OfType<Button>().Single(b => b.Text == text);
+        public static Button Button(Page page, string text) => TestApp.Descendants(page).OfType<Button>().Single(b => b.Text == text);
 
         /// <summary>Builds the row the list shows for the line, as the list does.</summary>
         public static Grid Row(Page page, ProductListItem line)
         {
-            var row = (Grid)Descendants(page).OfType<CollectionView>().Single().ItemTemplate.CreateContent();
+            var row = (Grid)TestApp.Descendants(page).OfType<CollectionView>().Single().ItemTemplate.CreateContent();
             row.Parent = page;
             row.BindingContext = line;
             return row;
@@ -354,7 +354,7 @@ namespace BarcodeScanner.Tests
         /// <summary>Types the barcode into the HID page's scan entry and sends Completed, as the wedge does.</summary>
         public static async Task TypeScan(Page page, string barcode)
         {
-            var entry = Descendants(page).OfType<ExtendedEntryBarcodeScan>().Single();
+            var entry = TestApp.Descendants(page).OfType<ExtendedEntryBarcodeScan>().Single();
             var alerts = PhonePlatform.Alerts.Count;
             var vm = (ViewModelBase)page.BindingContext;
             entry.Text = barcode;
@@ -398,14 +398,6 @@ namespace BarcodeScanner.Tests
             using (var stream = File.Create(path))
                 workbook.Write(stream);
             return path;
-        }
-
-        static IEnumerable<Element> Descendants(Element element)
-        {
-            yield return element;
-            foreach (var child in ((IElementController)element).LogicalChildren)
-                foreach (var d in Descendants(child))
-                    yield return d;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -96,5 +97,14 @@ namespace BarcodeScanner.Tests
 
         /// <summary>Presses a button as the user's tap does.</summary>
         public static void Tap(Button button) => ((IButtonController)button).SendClicked();
+
+        /// <summary>The element and all its logical descendants, depth first.</summary>
+        public static IEnumerable<Element> Descendants(Element root)
+        {
+            yield return root;
+            foreach (var child in ((IElementController)root).LogicalChildren.ToList())
+                foreach (var element in Descendants(child))
+                    yield return element;
+        }
     }
 }
