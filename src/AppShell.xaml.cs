@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BarcodeScanner.Helpers;
 using BarcodeScanner.Interfaces;
 using BarcodeScanner.Resources;
@@ -129,10 +130,9 @@ namespace BarcodeScanner
             {
                 System.Console.WriteLine(result.FullPath);
                 System.Console.WriteLine(result.ContentType);
-                // Only an "application/octet-stream" pick is restored; any other reported type,
-                // including the SQLite MIME types the Android filter accepts, returns without
-                // copying.
-                if (!result.ContentType.Equals("application/octet-stream"))
+                // Only a pick of a type the picker's filter allows for this platform is restored;
+                // any other reported type returns without copying.
+                if (!fileTypes.Value.Contains(result.ContentType))
                 {
                     return;
                 }
@@ -145,14 +145,14 @@ namespace BarcodeScanner
                 try
                 {
                     // Overwrites the live database file in place with the picked file; a failure
-                    // is only written to the console, so the user sees no message and the old file
-                    // may remain.
+                    // is shown, and the old file may remain.
                     File.Copy(result.FullPath, dbPath, true);
 
                 }
                 catch (Exception err)
                 {
                     System.Console.WriteLine(err.Message);
+                    await DisplayAlert("Err", err.Message, "OK");
                 }
             }
 

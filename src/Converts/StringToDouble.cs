@@ -22,9 +22,8 @@ namespace BarcodeScanner.Converts
             }
             if (Settings.DecimalPoint == false)
             {
-                // With decimals off, ToInt32 rounds half to even: 2.5 gives 2, 3.5 gives 4; values
-                // outside int range throw.
-                doubleVal = Convert.ToDouble(Convert.ToInt32(doubleVal));
+                // With decimals off, values round half to even: 2.5 gives 2, 3.5 gives 4.
+                doubleVal = Math.Round(doubleVal);
             }
             return doubleVal;
         }

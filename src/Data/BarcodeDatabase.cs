@@ -52,6 +52,7 @@ namespace BarcodeScanner.Data
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 

@@ -30,7 +30,8 @@ namespace BarcodeScanner.Helpers
         public static ExportToShare Instance => instance;
 
         /// <summary>
-        /// Backs up the database into the cache directory and returns the backup path.
+        /// Backs up the database into the cache directory and returns the backup path, or an empty
+        /// string when the backup fails.
         /// </summary>
         public async Task<string> DBToExport()
         {
@@ -46,14 +47,23 @@ namespace BarcodeScanner.Helpers
             // name in the cache.
             var backupPath = Path.Combine(FileSystem.CacheDirectory, "barcodedsit.db3");
             var db = await BarcodeDatabase.Instance;
-            await db.BackupAsync(backupPath);
+            try
+            {
+                await db.BackupAsync(backupPath);
+            }
+            catch (Exception ex)
+            {
+                // A failed backup is shown, and nothing is returned to share.
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
+                return string.Empty;
+            }
             return backupPath;
         }
 
         /// <summary>
         /// Writes scanned items to a single sheet. Unlike the other overloads it writes a file even
         /// for an empty list, giving a header-only sheet. Any exception is shown in an alert
-        /// instead of being thrown, and the computed path is still returned.
+        /// instead of being thrown, and an empty string is returned.
         /// </summary>
         public async Task<string> ToExcel(IList<ProductListItem> listExcel, string title)
         {
@@ -70,9 +80,9 @@ namespace BarcodeScanner.Helpers
             // separators are kept as they are.
             string getDate = DateTime.Now.ToShortDateString();
             getDate = getDate.Replace("/", "_");
-            // The title is used unchanged both in the file name and as the sheet name. Two exports
-            // with the same title on the same day share one path.
-            path = Path.Combine(FileSystem.CacheDirectory, title + "_" + getDate + ".xlsx");
+            // The title names both the file and the sheet, with the characters that neither may
+            // hold replaced. Two exports with the same title on the same day share one path.
+            path = Path.Combine(FileSystem.CacheDirectory, string.Join("_", title.Split(Path.GetInvalidFileNameChars())) + "_" + getDate + ".xlsx");
 
 
             IWorkbook workbook = new XSSFWorkbook();
@@ -80,7 +90,7 @@ namespace BarcodeScanner.Helpers
             {
 
 
-                ISheet excelSheet1 = workbook.CreateSheet(title);
+                ISheet excelSheet1 = workbook.CreateSheet(NPOI.SS.Util.WorkbookUtil.CreateSafeSheetName(title));
 
                 // Widths are in 1/256 of a character width. 5000 is about 19.5 characters and 3000
                 // about 11.7.
@@ -232,6 +242,7 @@ namespace BarcodeScanner.Helpers
             catch (Exception ex)
             {
                 await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
+                path = string.Empty;
             }
             finally
             {
@@ -381,8 +392,9 @@ namespace BarcodeScanner.Helpers
                 }
                 catch (Exception ex)
                 {
-                    // Failures are shown as an alert, and the path is still returned below.
+                    // Failures are shown as an alert, and an empty string is returned below.
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
+                    path = string.Empty;
                 }
                 finally
                 {
@@ -540,6 +552,7 @@ namespace BarcodeScanner.Helpers
                 catch (Exception ex)
                 {
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
+                    path = string.Empty;
                 }
                 finally
                 {

@@ -65,14 +65,14 @@ namespace BarcodeScanner.ViewModels
 
         }
         /// <summary>
-        /// Raises ChangeCanExecute on EditTappedCommand, not DeleteTappedCommand. The delete
-        /// command's CanExecute is only rechecked when something else raises it.
+        /// While the confirmation is shown, controls are disabled so a second tap cannot delete
+        /// again.
         /// </summary>
         private async Task DeleteTapped(BarcodeAddColumnModel obj)
         {
             IsControlEnable = false;
             IsBusy = true;
-            (EditTappedCommand as Command).ChangeCanExecute();
+            (DeleteTappedCommand as Command).ChangeCanExecute();
 
             TranslateExtension deleteQuestionTranslateExtension = new TranslateExtension();
             deleteQuestionTranslateExtension.Text = Resources.AppResources.DeleteQuestion;
@@ -91,7 +91,7 @@ namespace BarcodeScanner.ViewModels
 
             IsControlEnable = true;
             IsBusy = false;
-            (EditTappedCommand as Command).ChangeCanExecute();
+            (DeleteTappedCommand as Command).ChangeCanExecute();
 
 
         }

@@ -196,6 +196,7 @@ namespace BarcodeScanner.ViewModels
                         ScanCount = scanCount,
                         HeaderDate = item.HeaderDate,
                         CreateDate = item.CreateDate,
+                        GroupName = item.GroupName,
                         IsInspection = item.IsInspection
                     };
 
@@ -392,11 +393,12 @@ namespace BarcodeScanner.ViewModels
                             // MIME type. Other platforms use Xamarin.Essentials Share.
                             DependencyService.Get<Interfaces.IShareFilePermission>().GrantPermission(filename, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
                         }
-                        catch(Exception)
+                        catch(Exception ex)
                         {
                             IsControlEnable = true;
                             IsBusy = false;
                             (ExportToExcelCommand as Command).ChangeCanExecute();
+                            await Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
                         }
                     }
                     else

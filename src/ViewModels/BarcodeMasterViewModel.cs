@@ -356,8 +356,8 @@ namespace BarcodeScanner.ViewModels
             (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
         }
         /// <summary>
-        /// Any failure, including a null database, is only logged, and SearchResult may be left
-        /// cleared.
+        /// Any failure, including a null database, is logged and shown, and SearchResult may be
+        /// left cleared.
         /// </summary>
         public async Task Search()
         {
@@ -373,6 +373,7 @@ namespace BarcodeScanner.ViewModels
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                await Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK");
             }
         }
         async Task ExportBarcode()
@@ -656,16 +657,16 @@ namespace BarcodeScanner.ViewModels
                         }
                     }
                 }
-                // Search runs only after the loop finishes. An exception part-way through is
-                // swallowed by the empty catch, so neither the reload nor the count dialog happens
-                // and rows written so far stay in the database.
+                // Search runs only after the loop finishes. After an exception part-way through,
+                // the list is reloaded with the rows written so far and the error is shown.
                 await Search();
                 Console.WriteLine("ok");
                 await Application.Current.MainPage.DisplayAlert("Import Barcodes", $"Insert Count : {insert}\nUpdate Count : {update}", "OK");
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await Search();
+                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
             }
 
         }

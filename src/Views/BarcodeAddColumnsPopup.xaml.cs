@@ -176,7 +176,9 @@ namespace BarcodeScanner.Views
                 }
                 else
                 {
+                    // The popup stays open so the name can be corrected.
                     await Application.Current.MainPage.DisplayAlert(teAddColumn.Text, teDuplicateColumnName.Text, "OK");
+                    return;
                 }
             }
             else
@@ -200,7 +202,7 @@ namespace BarcodeScanner.Views
                 }
             }
 
-            // Reached in both modes, including after the duplicate-name alert.
+            // Reached in both modes, but not after the duplicate-name alert.
             Dismiss(true);
         }
 
@@ -210,7 +212,8 @@ namespace BarcodeScanner.Views
             {
                 bool isNumber = e.NewTextValue.ToCharArray().All(x => Char.IsDigit(x));
 
-                ((Entry)sender).Text = isNumber ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                // A non-digit, typed or pasted, is dropped and the digits around it kept.
+                ((Entry)sender).Text = isNumber ? e.NewTextValue : new string(e.NewTextValue.Where(Char.IsDigit).ToArray());
             }
         }
 

@@ -42,8 +42,7 @@ namespace BarcodeScanner.Views
 			}
 
 			// Extra fields load after the constructor returns, so they may appear after the popup
-			// is shown; OK pressed before this finishes sees an empty column list and a null
-			// database.
+			// is shown; OK pressed before this finishes sees an empty column list.
 			Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(async () => {
 
 				// DB初期化
@@ -284,13 +283,11 @@ namespace BarcodeScanner.Views
 		{
 			if (!Settings.DecimalPoint && !string.IsNullOrWhiteSpace(e.NewTextValue))
 			{
-				// With DecimalPoint off, a text containing any non-digit drops only its last
-				// character, so this assumes the bad character was just typed at the end; a paste
-				// or mid-string edit keeps other non-digits. The reassignment raises TextChanged
-				// again, which stops once the text is all digits.
+				// With DecimalPoint off, a text containing any non-digit, typed or pasted, keeps only
+				// its digits. The reassignment raises TextChanged again, which then finds all digits.
 				var isValid = e.NewTextValue.ToCharArray().All(x => char.IsDigit(x)); //Make sure all characters are numbers
 
-				((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+				((Entry)sender).Text = isValid ? e.NewTextValue : new string(e.NewTextValue.Where(char.IsDigit).ToArray());
 			}
 		}
 
@@ -316,6 +313,7 @@ namespace BarcodeScanner.Views
 			var jsonString = JsonConvert.SerializeObject(addValue);
 
 			// Barcode重複チェック
+			database = await BarcodeDatabase.Instance;
 			BarcodeModel barcodeModelTmp = await database.GetBarcodeAsync(barocde.Text.Trim());
 
 			int retVal = 0;

@@ -44,6 +44,9 @@ namespace Xamarin.Essentials
         }
 
         internal IDictionary<DevicePlatform, IEnumerable<string>> FileTypes { get; }
+
+        /// <summary>The types given for the platform the app runs on.</summary>
+        public IEnumerable<string> Value => FileTypes.TryGetValue(DeviceInfo.Platform, out var types) ? types : new string[0];
     }
 
     public class FileResult

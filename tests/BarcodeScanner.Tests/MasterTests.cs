@@ -246,13 +246,25 @@ namespace BarcodeScanner.Tests
             Assert.Equal(new[] { "1 Qty NUMERIC", "2 Color TEXT", "3 Expiry DATE" },
                 columns.SearchResult.Select(c => c.RowNumber + " " + c.ColumnName + " " + c.ColumnType));
 
-            // A name already there (spaces aside) is refused.
-            await MasterUi.AddColumn(columns, "4", " Color ", 0);
+            // A name already there (spaces aside) is refused, and the popup stays open to correct it.
+            columns.NewColumnCommand.Execute(null);
+            var duplicate = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
+            duplicate.FindByName<Entry>("RowNumber").Text = "4";
+            duplicate.FindByName<Entry>("txtColumnName").Text = " Color ";
+            duplicate.FindByName<Picker>("pickerColumnType").SelectedIndex = 0;
+            TestApp.Tap(ScanListUi.Button(duplicate, "OKAY"));
             await TestApp.WaitForAlert("Add Column: This column name already exists.");
-            await MasterUi.AddColumn(columns, "4", " Size ", 0);
-            await TestApp.WaitUntil(() => columns.SearchResult.Count == 4, what: "fourth column");
-            await MasterUi.AddColumn(columns, "5", "Size", 1);
+            Assert.Contains(duplicate, Popup.ShownPopups);
+            duplicate.FindByName<Entry>("txtColumnName").Text = " Size ";
+            TestApp.Tap(ScanListUi.Button(duplicate, "OKAY"));
+            await TestApp.WaitUntil(() => columns.SearchResult.Count == 4 && !Popup.ShownPopups.Contains(duplicate), what: "fourth column");
+            columns.NewColumnCommand.Execute(null);
+            duplicate = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
+            duplicate.FindByName<Entry>("txtColumnName").Text = "Size";
+            duplicate.FindByName<Picker>("pickerColumnType").SelectedIndex = 1;
+            TestApp.Tap(ScanListUi.Button(duplicate, "OKAY"));
             await TestApp.WaitUntil(() => PhonePlatform.Alerts.Count(a => a.Contains("already exists")) == 2, what: "second refusal");
+            TestApp.Tap(ScanListUi.Button(duplicate, "Cancel"));
             Assert.Equal(new[] { "Qty", "Color", "Expiry", "Size" }, (await (await BarcodeDatabase.Instance).GetBarcodeColumnAsync()).Select(c => c.ColumnName));
 
             // Without a type the popup stays open and asks for it.

@@ -148,9 +148,9 @@ namespace BarcodeScanner.Tests
             using (var backup = new SQLiteConnection(copy))
                 Assert.Equal("Shelf A", backup.Table<BarcodeHeaderModel>().Single().Title);
 
-            // The list is deleted, then the backup picked and restored.
+            // The list is deleted, then the backup picked, as one of the SQLite types the filter allows, and restored.
             await database.DeleteAsync<BarcodeHeaderModel>(header.ID);
-            FilePicker.Queue(copy);
+            FilePicker.Queue(copy, "application/vnd.sqlite3");
             Menu.Press("Restore");
             await TestApp.WaitUntil(() => database.GetDataAsync<BarcodeHeaderModel>().Result.Any(), what: "restored file");
 

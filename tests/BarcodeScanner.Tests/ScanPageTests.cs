@@ -202,14 +202,15 @@ namespace BarcodeScanner.Tests
             var database = await BarcodeDatabase.Instance;
             var color = new BarcodeAddColumnModel { ColumnName = "Color", ColumnType = "TEXT" };
             await database.InsertAsync(color);
-            var id = await ScanListUi.AddList("Shelf A", null, 0);
+            var id = await ScanListUi.AddList("Shelf A/2: top?", null, 0);
             await database.InsertAsync(new BarcodeItemsModel { HeaderID = id, Barcode = "4901", BarcodeName = "Pen", OrderQty = 3, Location = "A1", AddInfo = $"{{\"{color.ID}\":\"Blue\"}}" });
             var page = await ScanPageUi.OpenList(id, "10");
 
             page.ToolbarItems[2].Command.Execute(null);
             await TestApp.WaitUntil(() => Share.SharedFiles.Count == 1);
 
-            var rows = ScanListUi.ReadSheet(Share.SharedFiles[0], "Shelf A");
+            // The title's slash, colon and question mark are left out of the file and sheet names.
+            var rows = ScanListUi.ReadSheet(Share.SharedFiles[0], "Shelf A 2  top ");
             Assert.Equal(new[] { "Barcode", "Barcode Name", "Order Qty", "Instruct Qty", "Location", "Expiry Date", "Comment", "Scan Date", "Modify Date", "Color" }, rows[0]);
             Assert.Equal(new[] { "4901", "Pen", "3", "0", "A1" }, rows[1].Take(5));
             Assert.Equal("Blue", rows[1][9]);
