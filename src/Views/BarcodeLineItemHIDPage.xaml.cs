@@ -35,10 +35,10 @@ namespace BarcodeScanner.Views
             switch (Settings.NewBarcodePosition)
             {
                 case (int)NewBarcodePosition.Bottom:
-                    collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepItemsInView;
+                    collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepLastItemInView;
                     break;
                 case (int)NewBarcodePosition.Top:
-                    collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepLastItemInView;
+                    collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepItemsInView;
                     break;
                 // Any other setting keeps the collection view's default scroll behaviour.
                 default:

@@ -276,6 +276,21 @@ namespace BarcodeScanner.Tests
         }
 
         [Fact]
+        public async Task Hid_list_keeps_the_end_where_new_lines_go_in_view()
+        {
+            await TestApp.StartAsync();
+            var id = await ScanListUi.AddList("Shelf A", null, 0);
+            Func<Page, ItemsUpdatingScrollMode> scrollMode = p => TestApp.Descendants(p).OfType<CollectionView>().Single().ItemsUpdatingScrollMode;
+
+            Settings.NewBarcodePosition = (int)NewBarcodePosition.Bottom;
+            Assert.Equal(ItemsUpdatingScrollMode.KeepLastItemInView, scrollMode(await ScanPageUi.OpenList(id, "20")));
+            await TestApp.Shell.Navigation.PopAsync();
+
+            Settings.NewBarcodePosition = (int)NewBarcodePosition.Top;
+            Assert.Equal(ItemsUpdatingScrollMode.KeepItemsInView, scrollMode(await ScanPageUi.OpenList(id, "20")));
+        }
+
+        [Fact]
         public async Task Hid_typed_scan_adds_a_line_and_a_repeat_adds_one()
         {
             await TestApp.StartAsync();
