@@ -560,6 +560,8 @@ namespace BarcodeScanner.ViewModels
                 }
             }
 
+            _cameraPreview.CameraScanningChanged(true);
+
             IsControlEnable = true;
             IsBusy = false;
             (ExportToExcelCommand as Command).ChangeCanExecute();

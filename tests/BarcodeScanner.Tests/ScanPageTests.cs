@@ -218,6 +218,20 @@ namespace BarcodeScanner.Tests
         }
 
         [Fact]
+        public async Task Camera_export_resumes_scanning_once_shared()
+        {
+            await TestApp.StartAsync();
+            var id = await ScanListUi.AddList("Shelf A", null, 1);
+            var page = await ScanPageUi.OpenList(id, "10");
+            var scanning = new List<bool>();
+            ScanPageUi.Camera(page).OnCameraScanningChanged += (sender, on) => scanning.Add(on);
+
+            page.ToolbarItems[2].Command.Execute(null);
+            await TestApp.WaitUntil(() => Share.SharedFiles.Count == 1 && ((ViewModelBase)page.BindingContext).IsControlEnable);
+            Assert.Equal(new[] { false, true }, scanning);
+        }
+
+        [Fact]
         public async Task Camera_export_on_the_free_tier_stops_over_50_stored_scans()
         {
             await TestApp.StartAsync();
