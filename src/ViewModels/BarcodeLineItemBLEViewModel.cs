@@ -1473,9 +1473,8 @@ namespace BarcodeScanner.ViewModels
                         }
                         else if (dataset.Tables[0].Columns.Count > 9)
                         {
-                            // Added columns are matched by the names stored in the database. Their
-                            // values are read from sheet column 9 onward, in the order that list
-                            // returns.
+                            // Added columns are matched to the sheet's columns by the names stored
+                            // in the database.
                             List<BarcodeAddColumnModel> headerAddColumn = await database.GetBarcodeColumnAsync();
 
                             double orderQty = 0;
@@ -1508,23 +1507,16 @@ namespace BarcodeScanner.ViewModels
 
                                 Dictionary<int, string> lstColumn = new Dictionary<int, string>();
 
-                                // ai advances for every configured column, present or not. With
-                                // three configured columns, the values come from sheet columns 9,
-                                // 10 and 11.
-                                int ai = 9;
-
                                 foreach (BarcodeAddColumnModel item in headerAddColumn)
                                 {
-                                    // Indexing Columns by a name the sheet lacks gives null, so
-                                    // the ColumnName access throws. The outer catch then shows the
-                                    // message and no row is saved.
-                                    if (!string.IsNullOrEmpty(dataset.Tables[0].Columns[item.ColumnName].ColumnName))
+                                    // Indexing Columns by a name the sheet lacks gives null, and
+                                    // that configured column is skipped.
+                                    if (!string.IsNullOrEmpty(dataset.Tables[0].Columns[item.ColumnName]?.ColumnName))
                                     {
                                         // Values are keyed by the added column's ID and stored as
                                         // JSON in AddInfo, for example {"3":"red"}.
-                                        lstColumn.Add(item.ID, dr[ai].ToString());
+                                        lstColumn.Add(item.ID, dr[item.ColumnName].ToString());
                                     }
-                                    ai++;
                                 }
 
                                 string columnJsonString = JsonConvert.SerializeObject(lstColumn);

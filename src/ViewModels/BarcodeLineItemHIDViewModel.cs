@@ -822,21 +822,17 @@ namespace BarcodeScanner.ViewModels
                                         Dictionary<int, string> dicAddColumn = new Dictionary<int, string>();
 
                                         // Extra columns begin at index 9, after the nine fixed
-                                        // ones. They are matched to the user-defined columns in
-                                        // the order GetBarcodeColumnAsync returns them, and the
-                                        // index advances even when a column is skipped.
-                                        int excelIdx = 9;
-
+                                        // ones. They are matched to the user-defined columns by
+                                        // their header names.
                                         foreach (BarcodeAddColumnModel item in lstCOlModel)
                                         {
                                             // The Columns[name] lookup returns null for a missing
                                             // name, so a defined column that is absent from the
-                                            // sheet throws here and aborts the import.
-                                            if (!string.IsNullOrEmpty(result.Tables[0].Columns[item.ColumnName].ColumnName))
+                                            // sheet is skipped.
+                                            if (!string.IsNullOrEmpty(result.Tables[0].Columns[item.ColumnName]?.ColumnName))
                                             {
-                                                dicAddColumn.Add(item.ID, row[excelIdx].ToString());
+                                                dicAddColumn.Add(item.ID, row[item.ColumnName].ToString());
                                             }
-                                            excelIdx += 1;
                                         }
                                         // The extra values are stored as JSON that maps the
                                         // defined column ID to the cell text. For example,

@@ -728,7 +728,7 @@ namespace BarcodeScanner.ViewModels
                         else if(ret.Tables[0].Columns.Count > 9)
                         {
                             // The user-defined column definitions are matched to the extra columns
-                            // in the order they are returned here.
+                            // by their header names.
                             List<BarcodeAddColumnModel> list = await database.GetBarcodeColumnAsync();
 
                             double qty = 0;
@@ -749,19 +749,16 @@ namespace BarcodeScanner.ViewModels
 
                                     Dictionary<int, string> addDic = new Dictionary<int, string>();
 
-                                    // The nth definition is read from column 9 + n. With two
-                                    // definitions, columns 9 and 10 are used.
-                                    int i = 9;
+                                    // A definition whose name is not a column of the sheet is
+                                    // skipped.
                                     foreach (BarcodeAddColumnModel addColumn in list)
                                     {
-                                        if (!string.IsNullOrEmpty(ret.Tables[0].Columns[addColumn.ColumnName].ColumnName))
+                                        if (!string.IsNullOrEmpty(ret.Tables[0].Columns[addColumn.ColumnName]?.ColumnName))
                                         {
                                             // Values are keyed by the definition ID and serialized
                                             // as JSON, e.g. {"3":"red"}.
-                                            addDic.Add(addColumn.ID, row[i].ToString());
+                                            addDic.Add(addColumn.ID, row[addColumn.ColumnName].ToString());
                                         }
-
-                                        i++;
                                     }
 
                                     string strAdd = JsonConvert.SerializeObject(addDic);

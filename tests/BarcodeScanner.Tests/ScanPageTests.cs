@@ -289,6 +289,31 @@ namespace BarcodeScanner.Tests
                 (stored[1].BarcodeName, stored[1].OrderQty, stored[1].InstructQty, stored[1].Location, stored[1].ExpiryDate, stored[1].Comment));
         }
 
+        [Theory]
+        [InlineData("10")]
+        [InlineData("20")]
+        public async Task Import_of_a_wide_sheet_reads_custom_columns_by_name_and_skips_a_missing_one(string scanner)
+        {
+            await TestApp.StartAsync();
+            await ScanPageUi.Subscribe();
+            var database = await BarcodeDatabase.Instance;
+            var color = new BarcodeAddColumnModel { ColumnName = "Color", ColumnType = "TEXT" };
+            var size = new BarcodeAddColumnModel { ColumnName = "Size", ColumnType = "TEXT" };
+            await database.InsertAsync(color);
+            await database.InsertAsync(size);
+            var id = await ScanListUi.AddList("Shelf A", null, 0);
+            var page = await ScanPageUi.OpenList(id, scanner);
+
+            FilePicker.Queue(ScanPageUi.WriteSheet("wide.xlsx",
+                new[] { "Barcode", "Barcode Name", "Order Qty", "Instruct Qty", "Location", "Expiry Date", "Comment", "Scan Date", "Modify Date", "Size" },
+                new object[] { "4901", "Pen", 2, 0, "", "", "", "", "", "L" }));
+            page.ToolbarItems[1].Command.Execute(null);
+            await TestApp.WaitUntil(() => ScanPageUi.Lines(page).Count == 1, what: "the imported line");
+
+            var stored = (await database.GetDataLineItemAsync<BarcodeItemsModel>(id)).Single();
+            Assert.Equal(new Dictionary<int, string> { [size.ID] = "L" }, JsonConvert.DeserializeObject<Dictionary<int, string>>(stored.AddInfo));
+        }
+
         [Fact]
         public async Task Hid_list_keeps_the_end_where_new_lines_go_in_view()
         {
