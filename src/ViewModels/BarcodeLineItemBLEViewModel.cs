@@ -1086,10 +1086,12 @@ namespace BarcodeScanner.ViewModels
 
                 if (item != null)
                 {
-                    if (item.QtyStatus == "UPDATE" || item.ButtonStatus == "UPDATE" || item.ScanStatus == "UPDATE")
+                    while (item.QtyStatus == "UPDATE" || item.ButtonStatus == "UPDATE" || item.ScanStatus == "UPDATE")
                     {
                         // The flags are cleared before the save, so a second call for the same
-                        // change does not write again.
+                        // change does not write again. A change made during the save, which the
+                        // disabled command does not pass on, flags the item again and is saved by
+                        // the next pass.
                         item.QtyStatus = string.Empty;
                         item.ButtonStatus = string.Empty;
                         item.ScanStatus = string.Empty;

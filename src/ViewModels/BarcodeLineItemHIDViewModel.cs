@@ -390,10 +390,12 @@ namespace BarcodeScanner.ViewModels
 
                 if (!(item is null))
                 {
-                    if (item.QtyStatus == "UPDATE" || item.ButtonStatus == "UPDATE" || item.ScanStatus == "UPDATE")
+                    while (item.QtyStatus == "UPDATE" || item.ButtonStatus == "UPDATE" || item.ScanStatus == "UPDATE")
                     {
                         // The markers are cleared before the await, so a second call for the same
-                        // item made during the write does not store it again.
+                        // item made during the write does not store it again. A change made during
+                        // the write, which the disabled command does not pass on, marks the item
+                        // again and is stored by the next pass.
                         item.QtyStatus = string.Empty;
                         item.ButtonStatus = string.Empty;
                         item.ScanStatus = string.Empty;

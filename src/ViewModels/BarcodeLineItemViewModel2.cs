@@ -335,8 +335,9 @@ namespace BarcodeScanner.ViewModels
                 {
                     // Only items flagged "UPDATE" by a quantity edit, a button or a duplicate scan
                     // are written. The flags are cleared first, so a repeat call does not save the
-                    // same item again.
-                    if (item.QtyStatus == "UPDATE" ||
+                    // same item again. A change made during the write, which the disabled command
+                    // does not pass on, flags the item again and is written by the next pass.
+                    while (item.QtyStatus == "UPDATE" ||
                         item.ButtonStatus == "UPDATE" ||
                         item.ScanStatus == "UPDATE")
                     {

@@ -114,10 +114,14 @@ namespace BarcodeScanner.Tests
             var row = ScanPageUi.Row(page, ScanPageUi.Lines(page).Single());
             Func<Task<BarcodeItemsModel>> stored = () => database.GetDataAsync<BarcodeItemsModel>(line.ID);
 
+            var vm = (ViewModelBase)page.BindingContext;
+
+            // The second tap comes while the first one's quantity is being saved.
             ScanPageUi.TapImage(row, 5);
-            await TestApp.WaitUntil(() => stored().Result.OrderQty == 2, what: "+1 saved");
+            ScanPageUi.TapImage(row, 5);
+            await TestApp.WaitUntil(() => stored().Result.OrderQty == 3 && vm.IsControlEnable, what: "+1 +1 saved");
             ScanPageUi.TapImage(row, 3);
-            await TestApp.WaitUntil(() => stored().Result.OrderQty == 1, what: "-1 saved");
+            await TestApp.WaitUntil(() => stored().Result.OrderQty == 2 && vm.IsControlEnable, what: "-1 saved");
 
             row.Children.OfType<ExtendedEntryNumber>().Single().Text = "7";
             await TestApp.WaitUntil(() => stored().Result.OrderQty == 7, what: "typed quantity saved");
