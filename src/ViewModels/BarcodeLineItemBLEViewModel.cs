@@ -1368,6 +1368,9 @@ namespace BarcodeScanner.ViewModels
 
                         if (dataset.Tables.Count == 0)
                         {
+                            IsControlEnable = true;
+                            IsBusy = false;
+                            (ImportToExcelCommand as Command).ChangeCanExecute();
                             return;
                         }
 

@@ -709,9 +709,13 @@ namespace BarcodeScanner.ViewModels
 
                             var result = reader.AsDataSet(conf);
 
-                            // An empty workbook returns here without re-enabling the controls.
                             if (result.Tables.Count == 0)
+                            {
+                                IsControlEnable = true;
+                                IsBusy = false;
+                                (ImportToExcelCommand as Command).ChangeCanExecute();
                                 return;
+                            }
 
                             List<BarcodeItemsModel> lstBarcode = new List<BarcodeItemsModel>();
 

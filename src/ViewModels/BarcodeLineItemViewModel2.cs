@@ -640,6 +640,10 @@ namespace BarcodeScanner.ViewModels
                         var ret = reader.AsDataSet(conf);
                         if (ret.Tables.Count == 0)
                         {
+                            IsControlEnable = true;
+                            IsBusy = false;
+                            (ImportToExcelCommand as Command).ChangeCanExecute();
+                            _cameraPreview.CameraScanningChanged(true);
                             return;
                         }
 
