@@ -1062,7 +1062,7 @@ namespace BarcodeScanner.ViewModels
             // Push runs on a worker task. The alert shows the string Push returns.
             var RequestTask = Task<string>.Factory.StartNew(() => BarcodeScanner.Services.SocketClient.Instance.Push(requestDic));
 
-            await Application.Current.MainPage.DisplayAlert("Send", RequestTask.Result, "OK");
+            await Application.Current.MainPage.DisplayAlert("Send", await RequestTask, "OK");
 
             IsControlEnable = true;
             IsBusy = false;

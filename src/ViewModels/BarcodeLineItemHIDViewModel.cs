@@ -360,7 +360,7 @@ namespace BarcodeScanner.ViewModels
                 return SocketClient.Instance.Push(requestDic);
             });
 
-            await App.Current.MainPage.DisplayAlert("Send", task.Result, "OK");
+            await App.Current.MainPage.DisplayAlert("Send", await task, "OK");
 
             IsControlEnable = true;
             IsBusy = false;

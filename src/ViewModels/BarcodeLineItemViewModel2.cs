@@ -304,10 +304,10 @@ namespace BarcodeScanner.ViewModels
                 { "EOF", "<EOF>" },
             };
 
-            // Push runs on a worker task, but task.Result then blocks the calling thread until the
-            // reply arrives. The reply text is shown as the alert body.
+            // Push runs on a worker task, which is awaited, so the calling thread is not blocked
+            // until the reply arrives. The reply text is shown as the alert body.
             var task = Task.Factory.StartNew(() => SocketClient.Instance.Push(requestDic));
-            await Application.Current.MainPage.DisplayAlert("Send", task.Result, "OK");
+            await Application.Current.MainPage.DisplayAlert("Send", await task, "OK");
 
             _cameraPreview.CameraScanningChanged(true);
 
