@@ -346,7 +346,8 @@ namespace BarcodeScanner.ViewModels
                 return;
             }
 
-            _tokenSource = new CancellationTokenSource();
+            var tokenSource = new CancellationTokenSource();
+            _tokenSource = tokenSource;
 
             try
             {
@@ -477,10 +478,11 @@ namespace BarcodeScanner.ViewModels
             {
                 // _tokenSource is shared with ConnectEvent and the timeout handler. Setting it to
                 // null lets _adapter_ScanTimeoutElapsed skip it through the null-conditional call.
-                // A connect from the search popup while the commands above are being written
-                // has already disposed and cleared it, so it is skipped here too.
-                _tokenSource?.Dispose();
-                _tokenSource = null;
+                // Only this call's own source is disposed and cleared: ConnectEvent, started above
+                // or from the search popup, has put its own in the field and disposes it itself.
+                tokenSource.Dispose();
+                if (_tokenSource == tokenSource)
+                    _tokenSource = null;
             }
             return;
         }
