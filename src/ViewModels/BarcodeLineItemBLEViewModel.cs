@@ -566,7 +566,9 @@ namespace BarcodeScanner.ViewModels
                     }
                     catch (Exception e)
                     {
+                        // A failed or cancelled connect saves nothing and sets nothing up.
                         Console.WriteLine(e.Message);
+                        return;
                     }
                     finally
                     {
