@@ -1700,7 +1700,7 @@ namespace BarcodeScanner.ViewModels
 
                 if (pl == null) // 신규
                 {
-                    await NewItemInsert(NewProduct);
+                    await NewItemInsert(NewProduct.Trim());
                 }
                 else
                 {

@@ -973,8 +973,8 @@ namespace BarcodeScanner.ViewModels
             IsBusy = true;
             (NewProductCompletedCommand as Command).ChangeCanExecute();
 
-            // NewProduct is trimmed only for this emptiness test and the non-duplicate lookup. The
-            // inspection check and the insert use the untrimmed text.
+            // NewProduct is trimmed only for this emptiness test and the non-duplicate lookup and
+            // insert. The inspection check and the insert with duplicates on use the untrimmed text.
             if (string.IsNullOrEmpty(NewProduct.Trim()))
             {
                 IsControlEnable = true;
@@ -1029,7 +1029,7 @@ namespace BarcodeScanner.ViewModels
                 ProductListItem pl = SearchResult.FirstOrDefault((i) => i.Barcode == NewProduct.Trim());
                 if (pl is null)
                 {
-                    await NewItemInsert(NewProduct);
+                    await NewItemInsert(NewProduct.Trim());
                 }
                 else
                 {
