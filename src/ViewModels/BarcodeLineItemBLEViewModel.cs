@@ -1122,6 +1122,7 @@ namespace BarcodeScanner.ViewModels
                             AddInfo = item.AddInfo
                         };
                         await database.UpdateAsync(model);
+                        ScanCount4EA = SearchResult.Select(x => x.OrderQty).Sum();
                     }
                 }
             }
@@ -1158,6 +1159,7 @@ namespace BarcodeScanner.ViewModels
 
                         SelectedHeader.ItemCount -= 1;
                         PageTitle = SelectedHeader.DisplayName;
+                        ScanCount4EA = SearchResult.Select(x => x.OrderQty).Sum();
                     }
                 }
                 catch (Exception ex)

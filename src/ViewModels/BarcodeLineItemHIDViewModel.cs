@@ -425,6 +425,7 @@ namespace BarcodeScanner.ViewModels
                         };
 
                         await database.UpdateAsync(model);
+                        ScanCount4EA = SearchResult.Select(x => x.OrderQty).Sum();
                     }
                 }
             }
@@ -468,6 +469,7 @@ namespace BarcodeScanner.ViewModels
 
                         SelectedHeader.ItemCount--;
                         PageTitle = SelectedHeader.DisplayName;
+                        ScanCount4EA = SearchResult.Select(x => x.OrderQty).Sum();
                     }
                 }
                 catch (Exception ep)
@@ -1396,8 +1398,8 @@ namespace BarcodeScanner.ViewModels
         public double _scanCount4EA;
 
         /// <summary>
-        /// This is the total of OrderQty over all listed lines, refreshed after a load or an
-        /// insert.
+        /// This is the total of OrderQty over all listed lines, refreshed after a load, an insert,
+        /// a saved quantity or a delete.
         /// </summary>
         public double ScanCount4EA
         {
