@@ -425,8 +425,15 @@ namespace BarcodeScanner.Tests
         public static async Task<T> Control<T>(Popup popup, int row) where T : View
         {
             var grid = popup.FindByName<Grid>("grid");
-            await TestApp.WaitUntil(() => grid.Children.Any(c => Grid.GetRow(c) == row && Grid.GetColumn(c) == 1));
-            return (T)grid.Children.Single(c => Grid.GetRow(c) == row && Grid.GetColumn(c) == 1);
+            Func<View, bool> inPlace = c => Grid.GetRow(c) == row && Grid.GetColumn(c) == 1;
+            // The popup adds its rows on the thread its load ends on; a look that meets an add
+            // looks again.
+            await TestApp.WaitUntil(() =>
+            {
+                try { return grid.Children.Any(inPlace); }
+                catch (InvalidOperationException) { return false; }
+            });
+            return (T)grid.Children.Single(inPlace);
         }
 
         public static async Task Subscribe()
