@@ -1277,6 +1277,7 @@ namespace BarcodeScanner.ViewModels
                         IsControlEnable = true;
                         IsBusy = false;
                         (ExportToExcelCommand as Command).ChangeCanExecute();
+                        await Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
                     }
                 }
                 else

@@ -606,6 +606,7 @@ namespace BarcodeScanner.ViewModels
                             IsControlEnable = true;
                             IsBusy = false;
                             (ExportToExcelCommand as Command).ChangeCanExecute();
+                            await Application.Current.MainPage.DisplayAlert("Err", ep.Message, "OK");
                         }
                     }
                     else

@@ -533,6 +533,7 @@ namespace BarcodeScanner.ViewModels
                             IsControlEnable = true;
                             IsBusy = false;
                             (ExportToExcelCommand as Command).ChangeCanExecute();
+                            await Application.Current.MainPage.DisplayAlert("Err", ep.Message, "OK");
 
                             _cameraPreview.CameraScanningChanged(true);
                         }
