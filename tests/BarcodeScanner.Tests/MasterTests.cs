@@ -247,31 +247,19 @@ namespace BarcodeScanner.Tests
                 columns.SearchResult.Select(c => c.RowNumber + " " + c.ColumnName + " " + c.ColumnType));
 
             // A name already there (spaces aside) is refused, and the popup stays open to correct it.
-            columns.NewColumnCommand.Execute(null);
-            var duplicate = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
-            duplicate.FindByName<Entry>("RowNumber").Text = "4";
-            duplicate.FindByName<Entry>("txtColumnName").Text = " Color ";
-            duplicate.FindByName<Picker>("pickerColumnType").SelectedIndex = 0;
-            TestApp.Tap(ScanListUi.Button(duplicate, "OKAY"));
+            var duplicate = await MasterUi.TypeColumn(columns, "4", " Color ", 0);
             await TestApp.WaitForAlert("Add Column: This column name already exists.");
             Assert.Contains(duplicate, Popup.ShownPopups);
             duplicate.FindByName<Entry>("txtColumnName").Text = " Size ";
             TestApp.Tap(ScanListUi.Button(duplicate, "OKAY"));
             await TestApp.WaitUntil(() => columns.SearchResult.Count == 4 && !Popup.ShownPopups.Contains(duplicate), what: "fourth column");
-            columns.NewColumnCommand.Execute(null);
-            duplicate = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
-            duplicate.FindByName<Entry>("txtColumnName").Text = "Size";
-            duplicate.FindByName<Picker>("pickerColumnType").SelectedIndex = 1;
-            TestApp.Tap(ScanListUi.Button(duplicate, "OKAY"));
+            duplicate = await MasterUi.TypeColumn(columns, "5", "Size", 1);
             await TestApp.WaitUntil(() => PhonePlatform.Alerts.Count(a => a.Contains("already exists")) == 2, what: "second refusal");
             TestApp.Tap(ScanListUi.Button(duplicate, "Cancel"));
             Assert.Equal(new[] { "Qty", "Color", "Expiry", "Size" }, (await (await BarcodeDatabase.Instance).GetBarcodeColumnAsync()).Select(c => c.ColumnName));
 
             // Without a type the popup stays open and asks for it.
-            columns.NewColumnCommand.Execute(null);
-            var popup = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
-            popup.FindByName<Entry>("txtColumnName").Text = "Weight";
-            TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
+            var popup = await MasterUi.TypeColumn(columns, "5", "Weight", -1);
             await TestApp.WaitForAlert("Add Column: Please select a column type.");
             Assert.Contains(popup, Popup.ShownPopups);
             TestApp.Tap(ScanListUi.Button(popup, "Cancel"));
@@ -378,7 +366,8 @@ namespace BarcodeScanner.Tests
             return (BarcodeAddColumnsViewModel)TestApp.CurrentPage.BindingContext;
         }
 
-        public static async Task AddColumn(BarcodeAddColumnsViewModel columns, string row, string name, int type)
+        /// <summary>Opens the new-column popup, fills it, presses OK and returns the popup.</summary>
+        public static async Task<BarcodeAddColumnsPopup> TypeColumn(BarcodeAddColumnsViewModel columns, string row, string name, int type)
         {
             columns.NewColumnCommand.Execute(null);
             var popup = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
@@ -386,6 +375,12 @@ namespace BarcodeScanner.Tests
             popup.FindByName<Entry>("txtColumnName").Text = name;
             popup.FindByName<Picker>("pickerColumnType").SelectedIndex = type;
             TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
+            return popup;
+        }
+
+        public static async Task AddColumn(BarcodeAddColumnsViewModel columns, string row, string name, int type)
+        {
+            var popup = await TypeColumn(columns, row, name, type);
             await TestApp.WaitUntil(() => !Popup.ShownPopups.Contains(popup), what: "column popup closed");
         }
 
