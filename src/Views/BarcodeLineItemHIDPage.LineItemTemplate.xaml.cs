@@ -13,7 +13,7 @@ namespace BarcodeScanner.Views
 {
     public partial class BarcodeLineItemHIDPage : ContentPage {
 
-        private sealed partial class LineItemTemplateLoader
+        private sealed class LineItemTemplate
         {
             internal object[] parentValues;
             internal BarcodeLineItemHIDPage root;

@@ -93,9 +93,9 @@ namespace BarcodeScanner.Views
             collection.SetBinding(ItemsView.EmptyViewProperty, new TranslateExtension { Text = "BodyEmptyView" }.ProvideValue(null));
             collection.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedItem", BindingMode.TwoWay));
             collection.SetBinding(ItemsView.ItemsSourceProperty, new Binding("SearchResult", BindingMode.TwoWay));
-            LineItemTemplateLoader itemTemplateLoader = null;
+            LineItemTemplate itemTemplateLoader = null;
             var itemTemplate = new DataTemplate(() => itemTemplateLoader.LoadDataTemplate());
-            itemTemplateLoader = new LineItemTemplateLoader
+            itemTemplateLoader = new LineItemTemplate
             {
                 parentValues = new object[] { itemTemplate, collection, mainGrid, this },
                 root = this,
