@@ -26,7 +26,7 @@ namespace BarcodeScanner.Views
         /// </summary>
         private void InitializeComponent()
         {
-            var viewModel = new BarcodeLineItemBLEViewModel();
+            vm = new BarcodeLineItemBLEViewModel();
             var footerGrid = new Grid();
             var busyIndicator = new ActivityIndicator();
             mainGrid = new Grid();
@@ -38,7 +38,7 @@ namespace BarcodeScanner.Views
             nameScope.RegisterName("LineItemListView", this);
             if (StyleId == null)
                 StyleId = "LineItemListView";
-            nameScope.RegisterName("vm", viewModel);
+            nameScope.RegisterName("vm", vm);
             nameScope.RegisterName("mainGrid", mainGrid);
             if (mainGrid.StyleId == null)
                 mainGrid.StyleId = "mainGrid";
@@ -50,11 +50,10 @@ namespace BarcodeScanner.Views
                 AutoConnect.StyleId = "AutoConnect";
 
             LineItemListView = this;
-            vm = viewModel;
 
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
             this.SetBinding(TitleProperty, "PageTitle");
-            BindingContext = viewModel;
+            BindingContext = vm;
 
             var selectedState = new VisualState { Name = "Selected" };
             selectedState.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.LightSkyBlue });
@@ -90,7 +89,6 @@ namespace BarcodeScanner.Views
             collection.SetBinding(ItemsView.ItemsSourceProperty, "SearchResult", BindingMode.TwoWay);
             var itemTemplateLoader = new LineItemTemplate();
             var itemTemplate = new DataTemplate(itemTemplateLoader.LoadDataTemplate);
-            itemTemplateLoader.parentValues = new object[] { itemTemplate, collection, mainGrid, this };
             itemTemplateLoader.root = this;
             collection.ItemTemplate = itemTemplate;
             mainGrid.Children.Add(collection);
@@ -204,12 +202,12 @@ namespace BarcodeScanner.Views
         {
             // ProvideValue gets null because no XAML service provider exists when called from
             // code.
-            return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = resource }).ProvideValue(null);
+            return (ImageSource)new ImageResourceExtension { Source = resource }.ProvideValue(null);
         }
 
         private static BindingBase Translate(string key)
         {
-            return ((IMarkupExtension<BindingBase>)new TranslateExtension { Text = key }).ProvideValue(null);
+            return new TranslateExtension { Text = key }.ProvideValue(null);
         }
     }
 }

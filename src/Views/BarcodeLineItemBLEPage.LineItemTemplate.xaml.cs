@@ -21,7 +21,7 @@ namespace BarcodeScanner.Views
             // The markup extension is called directly because this view is built in code, not
             // XAML. No service provider is passed, so the extension gets only its Source, which
             // must name an embedded resource in this assembly.
-            return (ImageSource)((IMarkupExtension)extension).ProvideValue(null);
+            return (ImageSource)extension.ProvideValue(null);
         }
 
         /// <summary>
@@ -239,7 +239,6 @@ namespace BarcodeScanner.Views
 
         private sealed class LineItemTemplate
         {
-            internal object[] parentValues;
             internal BarcodeLineItemBLEPage root;
 
             internal object LoadDataTemplate()

@@ -55,22 +55,22 @@ namespace BarcodeScanner.Views
 
             // ツールバー
             var sendItem = new ToolbarItem { Order = ToolbarItemOrder.Primary, Priority = 0 };
-            sendItem.IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.send64.png" }).ProvideValue(null);
+            sendItem.IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.send64.png" }.ProvideValue(null);
             sendItem.SetBinding(MenuItem.CommandProperty, "SendToPCCommand");
             ToolbarItems.Add(sendItem);
 
             var importItem = new ToolbarItem { Order = ToolbarItemOrder.Primary, Priority = 1 };
-            importItem.IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.import64.png" }).ProvideValue(null);
+            importItem.IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.import64.png" }.ProvideValue(null);
             importItem.SetBinding(MenuItem.CommandProperty, "ImportToExcelCommand");
             ToolbarItems.Add(importItem);
 
             var exportItem = new ToolbarItem { Order = ToolbarItemOrder.Primary, Priority = 2 };
-            exportItem.IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.export64.png" }).ProvideValue(null);
+            exportItem.IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.export64.png" }.ProvideValue(null);
             exportItem.SetBinding(MenuItem.CommandProperty, "ExportToExcelCommand");
             ToolbarItems.Add(exportItem);
 
             var deleteItem = new ToolbarItem { Order = ToolbarItemOrder.Primary, Priority = 3 };
-            deleteItem.IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.trash64.png" }).ProvideValue(null);
+            deleteItem.IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.trash64.png" }.ProvideValue(null);
             deleteItem.SetBinding(MenuItem.CommandProperty, "LineItemDeleteCommand");
             ToolbarItems.Add(deleteItem);
 
@@ -97,7 +97,6 @@ namespace BarcodeScanner.Views
             var itemTemplate = new DataTemplate(() => itemTemplateLoader.LoadDataTemplate());
             itemTemplateLoader = new LineItemTemplate
             {
-                parentValues = new object[] { itemTemplate, collection, mainGrid, this },
                 root = this,
             };
             collection.ItemTemplate = itemTemplate;
@@ -185,7 +184,7 @@ namespace BarcodeScanner.Views
                 Margin = new Thickness(0),
             };
             Grid.SetColumn(keyboardImage, 2);
-            keyboardImage.Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.keyboard64.png" }).ProvideValue(null);
+            keyboardImage.Source = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.keyboard64.png" }.ProvideValue(null);
             var keyboardTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
             keyboardTap.Tapped += TapGestureRecognizer_Tapped;
             keyboardImage.GestureRecognizers.Add(keyboardTap);

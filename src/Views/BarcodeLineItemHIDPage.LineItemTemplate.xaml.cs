@@ -15,7 +15,6 @@ namespace BarcodeScanner.Views
 
         private sealed class LineItemTemplate
         {
-            internal object[] parentValues;
             internal BarcodeLineItemHIDPage root;
 
             /// <summary>

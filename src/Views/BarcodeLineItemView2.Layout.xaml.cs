@@ -88,7 +88,7 @@ namespace BarcodeScanner.Views
             {
                 Order = ToolbarItemOrder.Primary,
                 Priority = 0,
-                IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.send64.png" }).ProvideValue(null)
+                IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.send64.png" }.ProvideValue(null)
             };
             sendItem.SetBinding(MenuItem.CommandProperty, new Binding("SendToPCCommand"));
             ToolbarItems.Add(sendItem);
@@ -97,7 +97,7 @@ namespace BarcodeScanner.Views
             {
                 Order = ToolbarItemOrder.Primary,
                 Priority = 1,
-                IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.import64.png" }).ProvideValue(null)
+                IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.import64.png" }.ProvideValue(null)
             };
             importItem.SetBinding(MenuItem.CommandProperty, new Binding("ImportToExcelCommand"));
             ToolbarItems.Add(importItem);
@@ -106,7 +106,7 @@ namespace BarcodeScanner.Views
             {
                 Order = ToolbarItemOrder.Primary,
                 Priority = 2,
-                IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.export64.png" }).ProvideValue(null)
+                IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.export64.png" }.ProvideValue(null)
             };
             exportItem.SetBinding(MenuItem.CommandProperty, new Binding("ExportToExcelCommand"));
             ToolbarItems.Add(exportItem);
@@ -115,7 +115,7 @@ namespace BarcodeScanner.Views
             {
                 Order = ToolbarItemOrder.Primary,
                 Priority = 3,
-                IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.trash64.png" }).ProvideValue(null)
+                IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.trash64.png" }.ProvideValue(null)
             };
             deleteItem.SetBinding(MenuItem.CommandProperty, new Binding("LineItemDeleteCommand"));
             ToolbarItems.Add(deleteItem);
@@ -163,13 +163,12 @@ namespace BarcodeScanner.Views
             Grid.SetRow(collection, 1);
             collection.SelectionMode = SelectionMode.Single;
             collection.SetBinding(ItemsView.EmptyViewProperty,
-                ((IMarkupExtension<BindingBase>)new Xamarin.CommunityToolkit.Extensions.TranslateExtension { Text = "BodyEmptyView" }).ProvideValue(null));
+                new Xamarin.CommunityToolkit.Extensions.TranslateExtension { Text = "BodyEmptyView" }.ProvideValue(null));
             collection.SetBinding(SelectableItemsView.SelectedItemProperty, new Binding("SelectedItem", BindingMode.TwoWay));
             collection.SetBinding(ItemsView.ItemsSourceProperty, new Binding("SearchResult", BindingMode.TwoWay));
             var itemTemplate = new DataTemplate();
             var templateLoader = new LineItemTemplate
             {
-                parentValues = new object[] { itemTemplate, collection, mainGrid, this },
                 root = this
             };
             ((IDataTemplate)itemTemplate).LoadTemplate = templateLoader.LoadDataTemplate;

@@ -15,7 +15,6 @@ namespace BarcodeScanner.Views
       /// </summary>
       private sealed class LineItemTemplate
       {
-         internal object[] parentValues;
          internal BarcodeLineItemView2 root;
 
          internal object LoadDataTemplate()
@@ -24,18 +23,18 @@ namespace BarcodeScanner.Views
             Grid grid = new Grid { ColumnSpacing = 0, RowSpacing = 0, Padding = new Thickness(0, 0, 0, 0), Margin = new Thickness(0, 0, 0, 0) };
             // Rows 0 and 1 are 30 units each and hold the checkbox and pencil. Taller controls
             // span both rows. Row 2 is a 1-unit separator.
-            grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("30") });
-            grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("30") });
-            grid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("1") });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
+            grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
 
             // Fixed widths add up to 30+62+30+65+30 = 217 units. The "*" column takes the
             // remaining width, so on narrow screens the product details are squeezed first.
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("30") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("62") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("30") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("65") });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("30") });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(62) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(65) });
+            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
 
             //----------------------------------------------------
             // Controls
@@ -207,9 +206,9 @@ namespace BarcodeScanner.Views
             qtyEntry.MaxLength = 6;
             // Focus and unfocus handlers are attached to every recycled cell's entry, so they must
             // find the item through the sender's binding context, not through captured state.
-            qtyEntry.Focused += new EventHandler<FocusEventArgs>(root.OrderQtyEntry_Focused);
-            qtyEntry.Unfocused += new EventHandler<FocusEventArgs>(root.OrderQtyEntry_UnFocused);
-            qtyEntry.TextChanged += new EventHandler<TextChangedEventArgs>(root.OrderQtyEntry_TextChanged);
+            qtyEntry.Focused += root.OrderQtyEntry_Focused;
+            qtyEntry.Unfocused += root.OrderQtyEntry_UnFocused;
+            qtyEntry.TextChanged += root.OrderQtyEntry_TextChanged;
 
             // TextChanged is handled twice: by the code-behind handler attached above and by this
             // behaviour's command. Both run on every keystroke, so logic in one must not undo the
