@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using BarcodeScanner.Data;
 using BarcodeScanner.Helpers;
 using BarcodeScanner.Interfaces;
 using BarcodeScanner.Resources;
@@ -49,7 +50,7 @@ namespace BarcodeScanner
             {
                 // On Android the file goes through the platform permission service instead of the
                 // Essentials share sheet; other platforms share it directly.
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     try
                     {
@@ -138,9 +139,8 @@ namespace BarcodeScanner
                 }
 
 
-                // Must match the file name the app's database is opened from, or the restored copy
-                // will never be read.
-                string dbPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "barcodedsit.db3");
+                // The copy replaces the file the app's database is opened from.
+                string dbPath = Constants.DatabasePath;
 
                 try
                 {

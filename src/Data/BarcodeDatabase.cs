@@ -262,8 +262,8 @@ namespace BarcodeScanner.Data
         public async Task<IList<T>> GetDataLineItemAsync<T>(int key)
             where T : class, new()
         {
-            // Setting 0 lists the highest ID first; any other value lists the lowest ID first.
-            if (Helpers.Settings.NewBarcodePosition == 0)
+            // Top lists the highest ID first; any other value lists the lowest ID first.
+            if (Helpers.Settings.NewBarcodePosition == (int)Helpers.NewBarcodePosition.Top)
                 return await Database.QueryAsync<T>($"SELECT * FROM {typeof(T).Name} WHERE HeaderId = {key} ORDER BY ID DESC;");
             else
                 return await Database.QueryAsync<T>($"SELECT * FROM {typeof(T).Name} WHERE HeaderId = {key} ORDER BY ID;");

@@ -45,7 +45,7 @@ namespace BarcodeScanner.Helpers
 
             // The backup goes to the same fixed path every time, so each export refers to one file
             // name in the cache.
-            var backupPath = Path.Combine(FileSystem.CacheDirectory, "barcodedsit.db3");
+            var backupPath = Path.Combine(FileSystem.CacheDirectory, Constants.DatabaseFilename);
             var db = await BarcodeDatabase.Instance;
             try
             {

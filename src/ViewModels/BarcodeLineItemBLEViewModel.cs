@@ -1264,7 +1264,7 @@ namespace BarcodeScanner.ViewModels
             {
                 // On Android the file is shared through the platform service with the xlsx MIME
                 // type. Other platforms use Essentials Share.
-                if (Device.RuntimePlatform == "Android")
+                if (Device.RuntimePlatform == Device.Android)
                 {
                     string strContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     try
@@ -1749,7 +1749,7 @@ namespace BarcodeScanner.ViewModels
                 entry.Focus();
                 entry.HideKeyboard();
             }
-            else if (Device.RuntimePlatform == "iOS")
+            else if (Device.RuntimePlatform == Device.iOS)
             {
                 var entry = (Entry)obj;
 
@@ -1810,10 +1810,10 @@ namespace BarcodeScanner.ViewModels
                         // places the row.
                         switch (Settings.NewBarcodePosition)
                         {
-                            case 0:
+                            case (int)NewBarcodePosition.Top:
                                 _collectionView.ScrollTo(0, position: ScrollToPosition.Start);
                                 break;
-                            case 1:
+                            case (int)NewBarcodePosition.Bottom:
                                 // With an empty list, this scrolls to index -1.
                                 _collectionView.ScrollTo(_searchResult.Count - 1, position: ScrollToPosition.Start);
                                 break;
@@ -1833,10 +1833,10 @@ namespace BarcodeScanner.ViewModels
                         {
                             switch (Settings.NewBarcodePosition)
                             {
-                                case 0:
+                                case (int)NewBarcodePosition.Top:
                                     _collectionView.ScrollTo(0, position: ScrollToPosition.Start);
                                     break;
-                                case 1:
+                                case (int)NewBarcodePosition.Bottom:
                                     _collectionView.ScrollTo(_searchResult.Count - 1, position: ScrollToPosition.Start);
                                     break;
                                 default:
@@ -1940,14 +1940,14 @@ namespace BarcodeScanner.ViewModels
                         AddInfo = addInfo
                     };
 
-                    // Any NewBarcodePosition other than 0 or 1 still saves the row, but leaves it
+                    // Any NewBarcodePosition other than Top or Bottom still saves the row, but leaves it
                     // out of the visible list until the next reload.
                     switch (Settings.NewBarcodePosition)
                     {
-                        case 0:
+                        case (int)NewBarcodePosition.Top:
                             _searchResult.Insert(0, pl);
                             break;
-                        case 1:
+                        case (int)NewBarcodePosition.Bottom:
                             _searchResult.Add(pl);
                             break;
                         default:

@@ -969,17 +969,16 @@ namespace BarcodeScanner.ViewModels
 
                     if (Settings.IsScanDuplicate)
                     {
-                        // The list is scrolled to the end where the new row will appear. 0 means
-                        // the top and 1 the bottom. Any other value neither scrolls here nor shows
+                        // The list is scrolled to the end where the new row will appear, Top or
+                        // Bottom. Any other value neither scrolls here nor shows
                         // the new row in NewItemInsert.
-                        int newBarcodePosition = Settings.NewBarcodePosition;
-                        switch (newBarcodePosition)
+                        switch (Settings.NewBarcodePosition)
                         {
-                            case 0:
+                            case (int)NewBarcodePosition.Top:
                                 _collectionView.ScrollTo(0, position: ScrollToPosition.Start, animate: false);
                                 break;
 
-                            case 1:
+                            case (int)NewBarcodePosition.Bottom:
                                 _collectionView.ScrollTo(_searchResult.Count - 1, position: ScrollToPosition.Start, animate: false);
                                 break;
                         }
@@ -991,14 +990,13 @@ namespace BarcodeScanner.ViewModels
                         ProductListItem pl = _searchResult.FirstOrDefault(i => i.Barcode == scanResult);
                         if (pl == null)
                         {
-                            int newBarcodePosition = Settings.NewBarcodePosition;
-                            switch (newBarcodePosition)
+                            switch (Settings.NewBarcodePosition)
                             {
-                                case 0:
+                                case (int)NewBarcodePosition.Top:
                                     _collectionView.ScrollTo(0, position: ScrollToPosition.Start, animate: false);
                                     break;
 
-                                case 1:
+                                case (int)NewBarcodePosition.Bottom:
                                     _collectionView.ScrollTo(_searchResult.Count - 1, position: ScrollToPosition.Start, animate: false);
                                     break;
                             }
@@ -1126,11 +1124,11 @@ namespace BarcodeScanner.ViewModels
 
                     switch (Settings.NewBarcodePosition)
                     {
-                        case 0:
+                        case (int)NewBarcodePosition.Top:
                             _searchResult.Insert(0, pl);
                             break;
 
-                        case 1:
+                        case (int)NewBarcodePosition.Bottom:
                             _searchResult.Add(pl);
                             break;
                     }

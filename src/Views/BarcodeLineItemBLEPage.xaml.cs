@@ -24,14 +24,14 @@ namespace BarcodeScanner.Views
             vm._collectionView = collection;
             vm.OnAppearing();
 
-            // Any value other than 0 or 1 leaves the default scroll mode.
+            // Any value other than Top or Bottom leaves the default scroll mode.
             switch (Settings.NewBarcodePosition)
             {
-                case 0:
-                    collection.ItemsUpdatingScrollMode = Xamarin.Forms.ItemsUpdatingScrollMode.KeepItemsInView;
+                case (int)NewBarcodePosition.Top:
+                    collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepItemsInView;
                     break;
-                case 1:
-                    collection.ItemsUpdatingScrollMode = Xamarin.Forms.ItemsUpdatingScrollMode.KeepLastItemInView;
+                case (int)NewBarcodePosition.Bottom:
+                    collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepLastItemInView;
                     break;
             }
         }

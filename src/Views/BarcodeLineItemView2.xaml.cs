@@ -30,14 +30,12 @@ namespace BarcodeScanner.Views
             (BindingContext as BarcodeLineItemViewModel2).SelectedHeader = item;
             (BindingContext as BarcodeLineItemViewModel2)._collectionView = collection;
             (BindingContext as BarcodeLineItemViewModel2)._cameraPreview = scannerControl;
-            // Values other than 0 and 1 leave the CollectionView's default scroll behaviour in
+            // Values other than Top and Bottom leave the CollectionView's default scroll behaviour in
             // place.
             switch (Settings.NewBarcodePosition)
             {
-                // Top
-                case 0: collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepItemsInView; break;
-                // Bottom
-                case 1: collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepLastItemInView; break;
+                case (int)NewBarcodePosition.Top: collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepItemsInView; break;
+                case (int)NewBarcodePosition.Bottom: collection.ItemsUpdatingScrollMode = ItemsUpdatingScrollMode.KeepLastItemInView; break;
             }
         }
         protected override void OnAppearing()
