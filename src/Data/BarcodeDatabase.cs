@@ -500,11 +500,11 @@ namespace BarcodeScanner.Data
             return await Database.DeleteAsync<T>(id);
         }
         /// <summary>
-        /// Runs synchronously despite its name. All deletes share one transaction, so an exception
+        /// Runs synchronously. All deletes share one transaction, so an exception
         /// before Commit rolls them all back and returns -1. An empty list returns 0, and a
         /// duplicate entry adds 0 the second time.
         /// </summary>
-        public int DeleteLineItemAsync(List<ProductListItem> lstLineItem)
+        public int DeleteLineItems(List<ProductListItem> lstLineItem)
         {
             Int32 rowCount = 0;
             try

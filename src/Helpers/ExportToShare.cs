@@ -206,15 +206,15 @@ namespace BarcodeScanner.Helpers
                         // columns of IDs 2 and 4 and AddInfo {"4":"Blue"}, column 9 gets no cell
                         // and column 10 gets "Blue".
                         currentCol = 9;
-                        foreach (var items in getAllDynamicColumn)
+                        foreach (var column in getAllDynamicColumn)
                         {
                             // The JSON literal null deserializes to a null dictionary, which this
                             // check covers. Keys that match no current column are ignored.
-                            if (deserializeAddColumnInfo != null && deserializeAddColumnInfo.ContainsKey(items.ID))
+                            if (deserializeAddColumnInfo != null && deserializeAddColumnInfo.ContainsKey(column.ID))
                             {
                                 // A null value gives an empty text cell, while a missing key
                                 // creates no cell at all.
-                                if (deserializeAddColumnInfo[items.ID] == null)
+                                if (deserializeAddColumnInfo[column.ID] == null)
                                 {
                                     ICell cellCol = dataRow.CreateCell(currentCol, NPOI.SS.UserModel.CellType.String);
                                     cellCol.SetCellValue("");
@@ -222,7 +222,7 @@ namespace BarcodeScanner.Helpers
                                 else
                                 {
                                     ICell cellCol = dataRow.CreateCell(currentCol, NPOI.SS.UserModel.CellType.String);
-                                    cellCol.SetCellValue(deserializeAddColumnInfo[items.ID]);
+                                    cellCol.SetCellValue(deserializeAddColumnInfo[column.ID]);
                                 }
                             }
 
@@ -363,11 +363,11 @@ namespace BarcodeScanner.Helpers
                             // The counter restarts at 10 and advances for every column, so a
                             // missing key leaves a gap rather than shifting later values left.
                             currentCol = 10;
-                            foreach (var items in getAllDynamicColumn)
+                            foreach (var column in getAllDynamicColumn)
                             {
-                                if (deserializeAddColumnInfo != null && deserializeAddColumnInfo.ContainsKey(items.ID))
+                                if (deserializeAddColumnInfo != null && deserializeAddColumnInfo.ContainsKey(column.ID))
                                 {
-                                    if (deserializeAddColumnInfo[items.ID] == null)
+                                    if (deserializeAddColumnInfo[column.ID] == null)
                                     {
                                         ICell cellCol = dataRow.CreateCell(currentCol, NPOI.SS.UserModel.CellType.String);
                                         cellCol.SetCellValue("");
@@ -375,7 +375,7 @@ namespace BarcodeScanner.Helpers
                                     else
                                     {
                                         ICell cellCol = dataRow.CreateCell(currentCol, NPOI.SS.UserModel.CellType.String);
-                                        cellCol.SetCellValue(deserializeAddColumnInfo[items.ID]);
+                                        cellCol.SetCellValue(deserializeAddColumnInfo[column.ID]);
                                     }
                                 }
 
@@ -517,13 +517,13 @@ namespace BarcodeScanner.Helpers
                             // catch.
                             var deserializeAddColumnInfo = JsonConvert.DeserializeObject<Dictionary<int, string>>(item.AddInfo);
                             currentCol = 5;
-                            foreach (var items in getAllDynamicColumn)
+                            foreach (var column in getAllDynamicColumn)
                             {
                                 // A null dictionary or an unknown ID writes nothing, and the
                                 // column counter still advances.
-                                if (deserializeAddColumnInfo != null && deserializeAddColumnInfo.ContainsKey(items.ID))
+                                if (deserializeAddColumnInfo != null && deserializeAddColumnInfo.ContainsKey(column.ID))
                                 {
-                                    if (deserializeAddColumnInfo[items.ID] == null)
+                                    if (deserializeAddColumnInfo[column.ID] == null)
                                     {
                                         ICell cellCol = dataRow.CreateCell(currentCol, NPOI.SS.UserModel.CellType.String);
                                         cellCol.SetCellValue("");
@@ -531,7 +531,7 @@ namespace BarcodeScanner.Helpers
                                     else
                                     {
                                         ICell cellCol = dataRow.CreateCell(currentCol, NPOI.SS.UserModel.CellType.String);
-                                        cellCol.SetCellValue(deserializeAddColumnInfo[items.ID]);
+                                        cellCol.SetCellValue(deserializeAddColumnInfo[column.ID]);
                                     }
                                 }
 

@@ -264,13 +264,13 @@ namespace BarcodeScanner.ViewModels
         /// <summary>
         /// 상품정보 DB에 저장
         /// </summary>
-        private async Task ImportBarcodeSave(List<BarcodeModel> lstClient)
+        private async Task ImportBarcodeSave(List<BarcodeModel> lstBarcode)
         {
             try
             {
                 // The inserted row count is only reported when it is positive. Exceptions are
                 // swallowed, so a failed import shows nothing.
-                int insertedRows = await database.InsertAllAsync(lstClient);
+                int insertedRows = await database.InsertAllAsync(lstBarcode);
                 if (insertedRows > 0)
                 {
                     System.Console.WriteLine("ok");

@@ -1100,10 +1100,10 @@ namespace BarcodeScanner.ViewModels
                         item.ButtonStatus = string.Empty;
                         item.ScanStatus = string.Empty;
 
-                        double ddouble = 0;
+                        double orderQty = 0;
                         // OrderQty goes through StringToDouble, so the stored value is whatever
                         // that helper parses from the text form.
-                        ddouble = StringToDouble.Instance.ConvertToDouble(item.OrderQty.ToString());
+                        orderQty = StringToDouble.Instance.ConvertToDouble(item.OrderQty.ToString());
 
                         BarcodeItemsModel model = new BarcodeItemsModel
                         {
@@ -1111,7 +1111,7 @@ namespace BarcodeScanner.ViewModels
                             HeaderID = item.HeaderID,
                             Barcode = item.Barcode,
                             BarcodeName = item.BarcodeName,
-                            OrderQty = ddouble,
+                            OrderQty = orderQty,
                             InstructQty = item.InstructQty,
                             ScanDate = item.ScanDate,
                             Location = item.Location,
@@ -1339,11 +1339,11 @@ namespace BarcodeScanner.ViewModels
 
             // File-type filters per platform: uniform type identifiers on iOS, MIME types on
             // Android.
-            Dictionary<DevicePlatform, IEnumerable<string>> PlaformTypesImport = new Dictionary<DevicePlatform, IEnumerable<string>>();
-            PlaformTypesImport.Add(DevicePlatform.iOS, new[] { "com.microsoft.excel.xls", "org.openxmlformats.spreadsheetml.sheet" });
-            PlaformTypesImport.Add(DevicePlatform.Android, new[] { "application/excel", "application/vnd.ms-excel", "application/x-excel", "application/x-msexcel", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" });
+            Dictionary<DevicePlatform, IEnumerable<string>> platformTypesImport = new Dictionary<DevicePlatform, IEnumerable<string>>();
+            platformTypesImport.Add(DevicePlatform.iOS, new[] { "com.microsoft.excel.xls", "org.openxmlformats.spreadsheetml.sheet" });
+            platformTypesImport.Add(DevicePlatform.Android, new[] { "application/excel", "application/vnd.ms-excel", "application/x-excel", "application/x-msexcel", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" });
 
-            var fileTypes = new FilePickerFileType(PlaformTypesImport);
+            var fileTypes = new FilePickerFileType(platformTypesImport);
 
 
             var result = await FilePicker.PickAsync(new PickOptions
@@ -1393,7 +1393,7 @@ namespace BarcodeScanner.ViewModels
                         // full layout plus added columns. 1, 2, 7 or 8 columns get "File Error".
                         if (dataset.Tables[0].Columns.Count >= 3 && dataset.Tables[0].Columns.Count <= 6)
                         {
-                            double ddouble = 0;
+                            double orderQty = 0;
 
                             foreach (DataRow dr in dataset.Tables[0].Rows)
                             {
@@ -1406,14 +1406,14 @@ namespace BarcodeScanner.ViewModels
 
                                 // Column 2 is the order quantity. Columns beyond 2 are ignored in
                                 // this layout.
-                                ddouble = StringToDouble.Instance.ConvertToDouble(dr[2].ToString());
+                                orderQty = StringToDouble.Instance.ConvertToDouble(dr[2].ToString());
 
                                 lstBarcode.Add(new BarcodeItemsModel
                                 {
                                     HeaderID = SelectedHeader.ID,
                                     Barcode = dr[0].ToString()?.Trim(),
                                     BarcodeName = dr[1].ToString(),
-                                    OrderQty = ddouble,
+                                    OrderQty = orderQty,
                                     ScanDate = string.Empty,
                                     Location = string.Empty,
                                     ExpiryDate = string.Empty,
@@ -1426,7 +1426,7 @@ namespace BarcodeScanner.ViewModels
 
                             // Saved in one batch. The list reloads only if at least one row was
                             // inserted.
-                            await ImportToExcellSave(lstBarcode);
+                            await ImportToExcelSave(lstBarcode);
 
                         }
                         else if (dataset.Tables[0].Columns.Count == 9)
@@ -1480,7 +1480,7 @@ namespace BarcodeScanner.ViewModels
                                 });
                             }
 
-                            await ImportToExcellSave(lstBarcode);
+                            await ImportToExcelSave(lstBarcode);
 
                         }
                         else if (dataset.Tables[0].Columns.Count > 9)
@@ -1517,7 +1517,7 @@ namespace BarcodeScanner.ViewModels
                                 }
 
 
-                                Dictionary<int, string> lstColumn = new Dictionary<int, string>();
+                                Dictionary<int, string> dicAddColumn = new Dictionary<int, string>();
 
                                 foreach (BarcodeAddColumnModel item in headerAddColumn)
                                 {
@@ -1527,11 +1527,11 @@ namespace BarcodeScanner.ViewModels
                                     {
                                         // Values are keyed by the added column's ID and stored as
                                         // JSON in AddInfo, for example {"3":"red"}.
-                                        lstColumn.Add(item.ID, dr[item.ColumnName].ToString());
+                                        dicAddColumn.Add(item.ID, dr[item.ColumnName].ToString());
                                     }
                                 }
 
-                                string columnJsonString = JsonConvert.SerializeObject(lstColumn);
+                                string columnJsonString = JsonConvert.SerializeObject(dicAddColumn);
 
                                 lstBarcode.Add(new BarcodeItemsModel
                                 {
@@ -1549,7 +1549,7 @@ namespace BarcodeScanner.ViewModels
                                     AddInfo = columnJsonString
                                 });
                             }
-                            await ImportToExcellSave(lstBarcode);
+                            await ImportToExcelSave(lstBarcode);
 
                         }
                         else
@@ -1771,7 +1771,7 @@ namespace BarcodeScanner.ViewModels
         /// A result greater than 0 means rows were inserted. The list is then reloaded from the
         /// database, so the new rows get their IDs.
         /// </summary>
-        private async Task ImportToExcellSave(List<BarcodeItemsModel> lstBarcode)
+        private async Task ImportToExcelSave(List<BarcodeItemsModel> lstBarcode)
         {
             int result = await database.InsertAllAsync(lstBarcode);
             if (result > 0)
@@ -1893,12 +1893,12 @@ namespace BarcodeScanner.ViewModels
 
                 // Name, location and extra info come from the barcode master when the barcode is
                 // known. Otherwise they stay empty.
-                BarcodeModel b = await database.GetBarcodeAsync(scanResult);
-                if (b != null)
+                BarcodeModel barcodeModel = await database.GetBarcodeAsync(scanResult);
+                if (barcodeModel != null)
                 {
-                    barcodeName = b.BarcodeName;
-                    location = b.Location;
-                    addInfo = b.AddInfo;
+                    barcodeName = barcodeModel.BarcodeName;
+                    location = barcodeModel.Location;
+                    addInfo = barcodeModel.AddInfo;
                 }
 
                 BarcodeItemsModel barcodeItemsModel = new BarcodeItemsModel()

@@ -304,15 +304,15 @@ namespace BarcodeScanner.ViewModels
             // 50.
             if (!Settings.IsSubValid)
             {
-                int headerCount = await database.GetBarcodeScanCountAsync();
-                if (headerCount > 50)
+                int scanCount = await database.GetBarcodeScanCountAsync();
+                if (scanCount > 50)
                 {
                     TranslateExtension msg = new TranslateExtension();
                     msg.Text = AppResources.FreeWarning;
 
-                    string msg2 = $"{msg.Text} {"\n\nCount :"} {headerCount.ToString()}";
+                    string warningMessage = $"{msg.Text} {"\n\nCount :"} {scanCount.ToString()}";
 
-                    await DisplayAlert("No Valid", msg2);
+                    await DisplayAlert("No Valid", warningMessage);
 
                     IsControlEnable = true;
                     IsBusy = false;
@@ -335,8 +335,8 @@ namespace BarcodeScanner.ViewModels
                 return;
             }
 
-            BarcodeHeaderModel itemh = await database.GetDataAsync<BarcodeHeaderModel>(SelectedHeader.ID);
-            string jsonHeader = JsonConvert.SerializeObject(itemh);
+            BarcodeHeaderModel headerItem = await database.GetDataAsync<BarcodeHeaderModel>(SelectedHeader.ID);
+            string jsonHeader = JsonConvert.SerializeObject(headerItem);
 
             IList<BarcodeItemsModel> lstBarcode = await database.GetDataLineItemAsync<BarcodeItemsModel>(SelectedHeader.ID);
             string jsonItem = JsonConvert.SerializeObject(lstBarcode);
@@ -475,9 +475,9 @@ namespace BarcodeScanner.ViewModels
                 catch (Exception ep)
                 {
                     // The error is tagged with the declaring type name for App Center.
-                    MethodBase m = MethodBase.GetCurrentMethod();
+                    MethodBase methodBase = MethodBase.GetCurrentMethod();
                     var properties = new Dictionary<string, string> {
-                                            { m.ReflectedType.FullName, m.ReflectedType.Name }
+                                            { methodBase.ReflectedType.FullName, methodBase.ReflectedType.Name }
                                         };
                     Crashes.TrackError(ep, properties);
                 }
@@ -503,11 +503,11 @@ namespace BarcodeScanner.ViewModels
 
             // An ID that is not in the list gives null here, and the next line then dereferences
             // it.
-            ProductListItem _selListitem = _searchResult.FirstOrDefault(i => i.ID == obj);
+            ProductListItem selectedListItem = _searchResult.FirstOrDefault(i => i.ID == obj);
 
-            SelectedItem = _selListitem;
+            SelectedItem = selectedListItem;
 
-            EditItemPage itemEditPage = new EditItemPage(_searchResult, _selListitem.HeaderID, _selListitem.ID, _collectionView);
+            EditItemPage itemEditPage = new EditItemPage(_searchResult, selectedListItem.HeaderID, selectedListItem.ID, _collectionView);
 
             itemEditPage.EditItemClosedEvent += EditItemClosedEvent;
             await Application.Current.MainPage.Navigation.ShowPopupAsync(itemEditPage);
@@ -549,15 +549,15 @@ namespace BarcodeScanner.ViewModels
             // count.
             if (!Settings.IsSubValid)
             {
-                int headerCount = await database.GetBarcodeScanCountAsync();
-                if (headerCount > 50)
+                int scanCount = await database.GetBarcodeScanCountAsync();
+                if (scanCount > 50)
                 {
                     TranslateExtension msg = new TranslateExtension();
                     msg.Text = AppResources.FreeWarning;
 
-                    string msg2 = $"{msg.Text} {"\n\nCount :"} {headerCount.ToString()}";
+                    string warningMessage = $"{msg.Text} {"\n\nCount :"} {scanCount.ToString()}";
 
-                    await DisplayAlert("No Valid", msg2);
+                    await DisplayAlert("No Valid", warningMessage);
 
                     IsControlEnable = true;
                     IsBusy = false;
@@ -725,7 +725,7 @@ namespace BarcodeScanner.ViewModels
                             if (result.Tables[0].Columns.Count >= 3
                                 && (result).Tables[0].Columns.Count <= 6)
                             {
-                                double qty1 = 0;
+                                double qty = 0;
 
                                 foreach (DataRow row in result.Tables[0].Rows)
                                 {
@@ -733,14 +733,14 @@ namespace BarcodeScanner.ViewModels
                                     // is trimmed.
                                     if (!string.IsNullOrEmpty(row[0].ToString()))
                                     {
-                                        qty1 = StringToDouble.Instance.ConvertToDouble(row[2].ToString());
+                                        qty = StringToDouble.Instance.ConvertToDouble(row[2].ToString());
 
                                         lstBarcode.Add(new BarcodeItemsModel
                                         {
                                             HeaderID = SelectedHeader.ID,
                                             Barcode = row[0].ToString()?.Trim(),
                                             BarcodeName = row[1].ToString(),
-                                            OrderQty = qty1,
+                                            OrderQty = qty,
                                             ScanDate = string.Empty,
                                             Location = string.Empty,
                                             ExpiryDate = string.Empty,
@@ -751,18 +751,18 @@ namespace BarcodeScanner.ViewModels
                                     }
                                 }
 
-                                await ImportToExcellSave(lstBarcode);
+                                await ImportToExcelSave(lstBarcode);
                             }
                             else if (result.Tables[0].Columns.Count == 9) //Checking Barcode DB Sheet Table
                             {
-                                double qty2 = 0;
+                                double qty = 0;
                                 double instQty = 0;
 
                                 foreach (DataRow row in result.Tables[0].Rows)
                                 {
                                     if (!string.IsNullOrEmpty(row[0].ToString()))
                                     {
-                                        qty2 = StringToDouble.Instance.ConvertToDouble(row[2].ToString());
+                                        qty = StringToDouble.Instance.ConvertToDouble(row[2].ToString());
 
                                         instQty = StringToDouble.Instance.ConvertToDouble(row[3].ToString());
 
@@ -787,7 +787,7 @@ namespace BarcodeScanner.ViewModels
                                             HeaderID = SelectedHeader.ID,
                                             Barcode = row[0].ToString()?.Trim(),
                                             BarcodeName = row[1].ToString(),
-                                            OrderQty = qty2,
+                                            OrderQty = qty,
                                             ScanDate = string.Empty,
                                             Location = row[4].ToString(),
                                             ExpiryDate = expiryDate,
@@ -798,20 +798,20 @@ namespace BarcodeScanner.ViewModels
                                     }
                                 }
 
-                                await ImportToExcellSave(lstBarcode);
+                                await ImportToExcelSave(lstBarcode);
                             }
                             else if (result.Tables[0].Columns.Count > 9) //Checking Barcode DB Additional Table
                             {
-                                List<BarcodeAddColumnModel> lstCOlModel = await database.GetBarcodeColumnAsync();
+                                List<BarcodeAddColumnModel> lstColumnModel = await database.GetBarcodeColumnAsync();
 
-                                double qty3 = 0;
+                                double qty = 0;
                                 double instQty = 0;
 
                                 foreach (DataRow row in result.Tables[0].Rows)
                                 {
                                     if (!string.IsNullOrEmpty(row[0].ToString()))
                                     {
-                                        qty3 = StringToDouble.Instance.ConvertToDouble(row[2].ToString());
+                                        qty = StringToDouble.Instance.ConvertToDouble(row[2].ToString());
 
                                         instQty = StringToDouble.Instance.ConvertToDouble(row[3].ToString());
 
@@ -833,7 +833,7 @@ namespace BarcodeScanner.ViewModels
                                         // Extra columns begin at index 9, after the nine fixed
                                         // ones. They are matched to the user-defined columns by
                                         // their header names.
-                                        foreach (BarcodeAddColumnModel item in lstCOlModel)
+                                        foreach (BarcodeAddColumnModel item in lstColumnModel)
                                         {
                                             // The Columns[name] lookup returns null for a missing
                                             // name, so a defined column that is absent from the
@@ -853,7 +853,7 @@ namespace BarcodeScanner.ViewModels
                                             HeaderID = SelectedHeader.ID,
                                             Barcode = row[0].ToString()?.Trim(),
                                             BarcodeName = row[1].ToString(),
-                                            OrderQty = qty3,
+                                            OrderQty = qty,
                                             ScanDate = string.Empty,
                                             Location = row[4].ToString(),
                                             ExpiryDate = expiryDate,
@@ -865,7 +865,7 @@ namespace BarcodeScanner.ViewModels
                                     }
                                 }
 
-                                await ImportToExcellSave(lstBarcode);
+                                await ImportToExcelSave(lstBarcode);
                             }
                             else
                             {
@@ -1096,7 +1096,7 @@ namespace BarcodeScanner.ViewModels
         /// Imported lines are inserted in one batch. The list is reloaded only if at least one row
         /// was written.
         /// </summary>
-        private async Task ImportToExcellSave(List<BarcodeItemsModel> lstBarcode)
+        private async Task ImportToExcelSave(List<BarcodeItemsModel> lstBarcode)
         {
             int result = await database.InsertAllAsync(lstBarcode);
 

@@ -130,42 +130,42 @@ namespace BarcodeScanner.ViewModels
             SelectedItem = null;
             // The copy is taken first because OrderBy is lazy. Enumerating a copy keeps the sorted
             // sequence valid after _searchResult is cleared below.
-            List<ProductListItem> oldReuslt = _searchResult.ToList();
+            List<ProductListItem> oldResult = _searchResult.ToList();
             IEnumerable<ProductListItem> result = new List<ProductListItem>();
             _sortingType = sortingType;
 
             if (sortingType == SortingType.NonSort)
-                result = oldReuslt;
+                result = oldResult;
             else if (sortingType == SortingType.BarcodeAsc)
-                result = oldReuslt.OrderBy(t => t.Barcode);
+                result = oldResult.OrderBy(t => t.Barcode);
             else if (sortingType == SortingType.BarcodeDesc)
-                result = oldReuslt.OrderByDescending(t => t.Barcode);
+                result = oldResult.OrderByDescending(t => t.Barcode);
             else if (sortingType == SortingType.BarcodeNameAsc)
-                result = oldReuslt.OrderBy(t => t.BarcodeName);
+                result = oldResult.OrderBy(t => t.BarcodeName);
             else if (sortingType == SortingType.BarcodeNameDesc)
-                result = oldReuslt.OrderByDescending(t => t.BarcodeName);
+                result = oldResult.OrderByDescending(t => t.BarcodeName);
             else if (sortingType == SortingType.LocationAsc)
-                result = oldReuslt.OrderBy(t => t.Location);
+                result = oldResult.OrderBy(t => t.Location);
             else if (sortingType == SortingType.LocationDesc)
-                result = oldReuslt.OrderByDescending(t => t.Location);
+                result = oldResult.OrderByDescending(t => t.Location);
             else if (sortingType == SortingType.ExpiryDateAsc)
-                result = oldReuslt.OrderBy(t => t.ExpiryDate);
+                result = oldResult.OrderBy(t => t.ExpiryDate);
             else if (sortingType == SortingType.ExpiryDateDesc)
-                result = oldReuslt.OrderByDescending(t => t.ExpiryDate);
+                result = oldResult.OrderByDescending(t => t.ExpiryDate);
             else if (sortingType == SortingType.OrderQtyAsc)
-                result = oldReuslt.OrderBy(t => t.OrderQty);
+                result = oldResult.OrderBy(t => t.OrderQty);
             else if (sortingType == SortingType.OrderQtyDesc)
-                result = oldReuslt.OrderByDescending(t => t.OrderQty);
+                result = oldResult.OrderByDescending(t => t.OrderQty);
             else if (sortingType == SortingType.InstructQtyAsc)
-                result = oldReuslt.OrderBy(t => t.InstructQty);
+                result = oldResult.OrderBy(t => t.InstructQty);
             else if (sortingType == SortingType.InstructQtyDesc)
-                result = oldReuslt.OrderByDescending(t => t.InstructQty);
+                result = oldResult.OrderByDescending(t => t.InstructQty);
             else if (sortingType == SortingType.ScannedAsc)
-                result = oldReuslt.OrderBy(t => t.ScanDate);
+                result = oldResult.OrderBy(t => t.ScanDate);
             else if (sortingType == SortingType.ScannedDesc)
-                result = oldReuslt.OrderByDescending(t => t.ScanDate);
+                result = oldResult.OrderByDescending(t => t.ScanDate);
             else
-                result = oldReuslt;
+                result = oldResult;
 
             // None keeps the current order and does not rebuild the list. It also leaves
             // _searchResult untouched and raises no change notification.
@@ -353,7 +353,7 @@ namespace BarcodeScanner.ViewModels
                         // A full row is rebuilt from the list item, so every column is
                         // overwritten, not just the quantity. ModifyDate is stamped with
                         // millisecond precision.
-                        BarcodeItemsModel itemItemsModel = new BarcodeItemsModel
+                        BarcodeItemsModel barcodeItemsModel = new BarcodeItemsModel
                         {
                             ID = item.ID,
                             HeaderID = item.HeaderID,
@@ -369,7 +369,7 @@ namespace BarcodeScanner.ViewModels
                             AddInfo = item.AddInfo,
                         };
 
-                        await database.UpdateAsync(itemItemsModel);
+                        await database.UpdateAsync(barcodeItemsModel);
                         // The total is the sum of all quantities, not the number of rows. For
                         // example, items with quantities 1, 2 and 5 give 8.
                         ScanCount4EA = SearchResult.Select(x => x.OrderQty).Sum();
@@ -403,7 +403,7 @@ namespace BarcodeScanner.ViewModels
                 {
                     // Items leave the on-screen list only when the database reports at least one
                     // deleted row.
-                    if (database.DeleteLineItemAsync(result) > 0)
+                    if (database.DeleteLineItems(result) > 0)
                     {
                         SearchResult.RemoveRange(result, NotifyCollectionChangedAction.Reset);
                     }
@@ -689,7 +689,7 @@ namespace BarcodeScanner.ViewModels
 
                             // After saving, the list is reloaded from the database, not appended
                             // in memory.
-                            await ImportToExcellSave(listBarcode);
+                            await ImportToExcelSave(listBarcode);
                         }
                         else if (ret.Tables[0].Columns.Count == 9)
                         {
@@ -729,7 +729,7 @@ namespace BarcodeScanner.ViewModels
                                 }
                             }
 
-                            await ImportToExcellSave(listBarcode);
+                            await ImportToExcelSave(listBarcode);
                         }
                         else if(ret.Tables[0].Columns.Count > 9)
                         {
@@ -786,7 +786,7 @@ namespace BarcodeScanner.ViewModels
                                 }
                             }
 
-                            await ImportToExcellSave(listBarcode);
+                            await ImportToExcelSave(listBarcode);
                         }
                         else
                         {
@@ -939,7 +939,7 @@ namespace BarcodeScanner.ViewModels
             }
         }
 
-        private async Task ImportToExcellSave(List<BarcodeItemsModel> listBarcode)
+        private async Task ImportToExcelSave(List<BarcodeItemsModel> listBarcode)
         {
             int ret = await database.InsertAllAsync(listBarcode);
             // The list reloads only when at least one row was inserted.
@@ -1153,7 +1153,7 @@ namespace BarcodeScanner.ViewModels
 
         public void OnDisappearing()
         {
-            Dictionary<string, string> dicHeader = new Dictionary<string, string>
+            Dictionary<string, string> properties = new Dictionary<string, string>
             {
                 {"Barcode", SearchResult.Count.ToString() }
             };
@@ -1161,7 +1161,7 @@ namespace BarcodeScanner.ViewModels
             try
             {
                 // Analytics failures are ignored so that leaving the page is never interrupted.
-                Analytics.TrackEvent("Scan", dicHeader);
+                Analytics.TrackEvent("Scan", properties);
             }
             catch (Exception e)
             {

@@ -178,10 +178,10 @@ namespace BarcodeScanner.ViewModels
             // The new-or-existing decision is made from SearchResult only, so a barcode outside
             // the current filter is passed to SaveUpdateAsync without its ID.
             var bm = SearchResult.FirstOrDefault(i => i.Barcode == Barcode);
-            int isok = 0;
+            int saveResult = 0;
             if (bm == null)
             {
-                isok = await this.database.SaveUpdateAsync(
+                saveResult = await this.database.SaveUpdateAsync(
                        new BarcodeModel
                        {
                            Barcode = Barcode,
@@ -190,7 +190,7 @@ namespace BarcodeScanner.ViewModels
             }
             else
             {
-                isok = await this.database.SaveUpdateAsync(
+                saveResult = await this.database.SaveUpdateAsync(
                        new BarcodeModel
                        {
                            ID = bm.ID,
@@ -200,7 +200,7 @@ namespace BarcodeScanner.ViewModels
                 // Within this method, -2 is treated as "existing row updated" and a result above
                 // zero as the new row's ID, which is why only a positive result inserts at the
                 // top.
-                if (isok == -2)
+                if (saveResult == -2)
                 {
                     for (int i = 0; i < SearchResult.Count; i++)
                     {
@@ -217,11 +217,11 @@ namespace BarcodeScanner.ViewModels
                     }
                 }
             }
-            if (isok > 0)
+            if (saveResult > 0)
             {
                 SearchResult.Insert(0, new BarcodeModel
                 {
-                    ID = isok,
+                    ID = saveResult,
                     Barcode = Barcode,
                     BarcodeName = BarcodeName
                 });
@@ -413,13 +413,13 @@ namespace BarcodeScanner.ViewModels
                 {
                     try
                     {
-                        var multi = new ShareFileRequest
+                        var request = new ShareFileRequest
                         {
                             Title = "Barcode List",
                             File = new ShareFile(filePath),
                         };
 
-                        await Share.RequestAsync(multi);
+                        await Share.RequestAsync(request);
                     }
                     catch (Exception e)
                     {
@@ -488,7 +488,7 @@ namespace BarcodeScanner.ViewModels
                             return;
                         }
 
-                        List<BarcodeModel> lstClient = new List<BarcodeModel>();
+                        List<BarcodeModel> lstBarcode = new List<BarcodeModel>();
 
                         // The column count of the first sheet selects the layout: 2 means barcode
                         // and name, 5 adds category, location and comment, and more than 5 means
@@ -501,9 +501,9 @@ namespace BarcodeScanner.ViewModels
                                 // Rows with an empty first cell are skipped. A barcode that
                                 // repeats within the file keeps only its first row, compared after
                                 // trimming.
-                                if (!string.IsNullOrEmpty(row[0].ToString()) && !lstClient.Exists(x => x.Barcode == row[0].ToString().Trim()))
+                                if (!string.IsNullOrEmpty(row[0].ToString()) && !lstBarcode.Exists(x => x.Barcode == row[0].ToString().Trim()))
                                 {
-                                    lstClient.Add(new BarcodeModel
+                                    lstBarcode.Add(new BarcodeModel
                                     {
                                         Barcode = row[0].ToString().Trim(),
                                         BarcodeName = row[1].ToString().Trim(),
@@ -523,15 +523,15 @@ namespace BarcodeScanner.ViewModels
                                 var delresult = await this.database.DeleteAllAsync<BarcodeModel>();
                                 Console.WriteLine(delresult.ToString());
                             }
-                            await ImportBarcodeSave(lstClient);
+                            await ImportBarcodeSave(lstBarcode);
                         }
                         else if (result.Tables[0].Columns.Count == 5)
                         {
                             foreach (DataRow row in result.Tables[0].Rows)
                             {
-                                if (!string.IsNullOrEmpty(row[0].ToString()) && !lstClient.Exists(x => x.Barcode == row[0].ToString().Trim()))
+                                if (!string.IsNullOrEmpty(row[0].ToString()) && !lstBarcode.Exists(x => x.Barcode == row[0].ToString().Trim()))
                                 {
-                                    lstClient.Add(new BarcodeModel
+                                    lstBarcode.Add(new BarcodeModel
                                     {
                                         Barcode = row[0].ToString().Trim(),
                                         BarcodeName = row[1].ToString(),
@@ -549,14 +549,14 @@ namespace BarcodeScanner.ViewModels
 
                                 Console.WriteLine(delresult.ToString());
                             }
-                            await ImportBarcodeSave(lstClient);
+                            await ImportBarcodeSave(lstBarcode);
                         }
                         else if (result.Tables[0].Columns.Count > 5)
                         {
                             var addColumn = await this.database.GetBarcodeColumnAsync();
                             foreach (DataRow row in result.Tables[0].Rows)
                             {
-                                if (!string.IsNullOrEmpty(row[0].ToString()) && !lstClient.Exists(x => x.Barcode == row[0].ToString().Trim()))
+                                if (!string.IsNullOrEmpty(row[0].ToString()) && !lstBarcode.Exists(x => x.Barcode == row[0].ToString().Trim()))
                                 {
                                     Dictionary<int, string> addDat = new Dictionary<int, string>();
                                     // Extra fields are read by their header, the configured
@@ -574,7 +574,7 @@ namespace BarcodeScanner.ViewModels
                                         }
                                     }
                                     string addsave = JsonConvert.SerializeObject(addDat);
-                                    lstClient.Add(new BarcodeModel
+                                    lstBarcode.Add(new BarcodeModel
                                     {
                                         Barcode = row[0].ToString().Trim(),
                                         BarcodeName = row[1].ToString(),
@@ -591,7 +591,7 @@ namespace BarcodeScanner.ViewModels
                                 var delresult = await this.database.DeleteAllAsync<BarcodeModel>();
                                 Console.WriteLine(delresult.ToString());
                             }
-                            await ImportBarcodeSave(lstClient);
+                            await ImportBarcodeSave(lstBarcode);
                         }
                         else
                         {
@@ -613,12 +613,12 @@ namespace BarcodeScanner.ViewModels
             IsBusy = false;
             (ImportBarcodeCommand as Command).ChangeCanExecute();
         }
-        async Task ImportBarcodeSave(List<BarcodeModel> lstClient)
+        async Task ImportBarcodeSave(List<BarcodeModel> lstBarcode)
         {
             int update = 0, insert = 0;
             try
             {
-                foreach (BarcodeModel item in lstClient)
+                foreach (BarcodeModel item in lstBarcode)
                 {
                     // Existing entries are matched against the database, so a barcode hidden by
                     // an active search filter is updated too.

@@ -85,13 +85,13 @@ namespace BarcodeScanner.Views
 
             StackLayout ItemDetailsContainerColumn1Stack = new StackLayout { Orientation = StackOrientation.Vertical, Spacing = 0 };
 
-            TapGestureRecognizer ItemDetailsTapCommand = new TapGestureRecognizer();
+            TapGestureRecognizer detailsTap = new TapGestureRecognizer();
             // The tap goes to the code-behind handler, not to a command. CommandParameter still
             // carries the item's ID for that handler to read.
-            ItemDetailsTapCommand.Tapped += root.BarcodeItem_Tapped;
-            ItemDetailsTapCommand.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
-            ItemDetailsTapCommand.NumberOfTapsRequired = 1;
-            ItemDetailsContainerColumn1Stack.GestureRecognizers.Add(ItemDetailsTapCommand);
+            detailsTap.Tapped += root.BarcodeItem_Tapped;
+            detailsTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
+            detailsTap.NumberOfTapsRequired = 1;
+            ItemDetailsContainerColumn1Stack.GestureRecognizers.Add(detailsTap);
 
             //------------------------------------------------------
             // Controls
@@ -129,13 +129,13 @@ namespace BarcodeScanner.Views
             ItemDetailsExtraContainerColumn3Col2Stack.Padding = new Thickness(0, 0, 0, 0);
             ItemDetailsExtraContainerColumn3Col2Stack.Spacing = 0;
 
-            TapGestureRecognizer ItemDetailsExtraColumn3Col2TapCommand = new TapGestureRecognizer();
+            TapGestureRecognizer infoTap = new TapGestureRecognizer();
             // Taps on the instruct, location and expiry column reuse the same handler as the
             // details column, so either area selects the same item.
-            ItemDetailsExtraColumn3Col2TapCommand.Tapped += root.BarcodeItem_Tapped;
-            ItemDetailsExtraColumn3Col2TapCommand.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
-            ItemDetailsExtraColumn3Col2TapCommand.NumberOfTapsRequired = 1;
-            ItemDetailsExtraContainerColumn3Col2Stack.GestureRecognizers.Add(ItemDetailsExtraColumn3Col2TapCommand);
+            infoTap.Tapped += root.BarcodeItem_Tapped;
+            infoTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
+            infoTap.NumberOfTapsRequired = 1;
+            ItemDetailsExtraContainerColumn3Col2Stack.GestureRecognizers.Add(infoTap);
 
             //------------------------------------------------------
             // Controls
