@@ -24,10 +24,10 @@ namespace BarcodeScanner.Data
         public static readonly AsyncLazy<BarcodeDatabase> Instance = new AsyncLazy<BarcodeDatabase>(async () =>
         {
             var instance = new BarcodeDatabase();
-            CreateTableResult result = await Database.CreateTableAsync<BarcodeHeaderModel>();
-            result = await Database.CreateTableAsync<BarcodeItemsModel>();
-            result = await Database.CreateTableAsync<BarcodeModel>();
-            result = await Database.CreateTableAsync<BarcodeAddColumnModel>();
+            await Database.CreateTableAsync<BarcodeHeaderModel>();
+            await Database.CreateTableAsync<BarcodeItemsModel>();
+            await Database.CreateTableAsync<BarcodeModel>();
+            await Database.CreateTableAsync<BarcodeAddColumnModel>();
             return instance;
         });
 
@@ -516,7 +516,6 @@ namespace BarcodeScanner.Data
                     {
                         CommandText = "DELETE FROM BarcodeItemsModel WHERE ID = @ID AND HeaderID = @HeaderID AND Barcode = @Barcode;"
                     };
-                    Int32 cnt = 0;
                     foreach (ProductListItem lineitem in lstLineItem)
                     {
                         // The same command is rebound for each item, replacing the previous
@@ -524,9 +523,7 @@ namespace BarcodeScanner.Data
                         query.Bind("@ID", lineitem.ID);
                         query.Bind("@HeaderID", lineitem.HeaderID);
                         query.Bind("@Barcode", lineitem.Barcode);
-                        cnt = query.ExecuteNonQuery();
-                        rowCount += cnt;
-                        cnt = 0;
+                        rowCount += query.ExecuteNonQuery();
                     }
                     db.Commit();
                 }

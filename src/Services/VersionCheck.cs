@@ -58,7 +58,7 @@ namespace BarcodeScanner.Services
 
                     if (response.IsSuccessStatusCode)
                     {
-                        versionServer = new Version(response.Content.ReadAsStringAsync().Result.ToString());
+                        versionServer = new Version(response.Content.ReadAsStringAsync().Result);
                     }
                 }
             }
@@ -84,7 +84,7 @@ namespace BarcodeScanner.Services
 
                     if (response.IsSuccessStatusCode)
                     {
-                        result = response.Content.ReadAsStringAsync().Result.ToString();
+                        result = response.Content.ReadAsStringAsync().Result;
                     }
                 }
             }

@@ -352,7 +352,7 @@ namespace BarcodeScanner.ViewModels
                 if (limitedCount > 50)    //무료 사용자는 50개
                 {
                     // The message joins the localized warning text with the current scan count.
-                    var msg = $"{new TranslateExtension() { Text = AppResources.FreeWarning }.Text} {"\n\nCount :"} {limitedCount.ToString()}";
+                    var msg = $"{new TranslateExtension() { Text = AppResources.FreeWarning }.Text} \n\nCount : {limitedCount}";
                     await DisplayAlert("No Valid", msg);
                     IsControlEnable = true;
                     IsBusy = false;

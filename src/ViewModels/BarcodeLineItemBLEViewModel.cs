@@ -785,7 +785,7 @@ namespace BarcodeScanner.ViewModels
                     // Any frame that matches none of the known prefixes is taken as plain text. CR
                     // and LF are stripped so a line-terminated scan compares equal to the stored
                     // barcode.
-                    string decodeString = Encoding.Default.GetString(receiveDataByte).Replace("\r", "").ToString().Replace("\n", "").ToString();
+                    string decodeString = Encoding.Default.GetString(receiveDataByte).Replace("\r", "").Replace("\n", "");
                     Console.WriteLine(decodeString);
 
 
@@ -1022,7 +1022,7 @@ namespace BarcodeScanner.ViewModels
                     var translateExtension = new TranslateExtension();
                     translateExtension.Text = AppResources.FreeWarning;
 
-                    var message = $"{translateExtension.Text} {"\n\nCount :"} {count.ToString()}";
+                    var message = $"{translateExtension.Text} \n\nCount : {count}";
 
                     await DisplayAlert("No Valid", message);
 
@@ -1038,7 +1038,7 @@ namespace BarcodeScanner.ViewModels
 
             if (string.IsNullOrEmpty(Settings.ServerIP))
             {
-                await Application.Current.MainPage.DisplayAlert("ServerIP", $"{"Settings -> Server IP "} ", "OK");
+                await Application.Current.MainPage.DisplayAlert("ServerIP", "Settings -> Server IP  ", "OK");
                 IsControlEnable = true;
                 IsBusy = false;
                 (ImportToExcelCommand as Command).ChangeCanExecute();
@@ -1227,7 +1227,7 @@ namespace BarcodeScanner.ViewModels
                     var translateExtension = new TranslateExtension();
                     translateExtension.Text = AppResources.FreeWarning;
 
-                    var message = $"{translateExtension.Text} {"\n\nCount :"} {count.ToString()}";
+                    var message = $"{translateExtension.Text} \n\nCount : {count}";
 
                     await DisplayAlert("No Valid", message);
 
@@ -1919,8 +1919,7 @@ namespace BarcodeScanner.ViewModels
 
                 // The value returned by InsertAsync is used as the row ID. A value of 0 or less
                 // adds nothing to the list.
-                int ID = await database.InsertAsync(barcodeItemsModel);
-                result = ID;
+                result = await database.InsertAsync(barcodeItemsModel);
                 if (result > 0)
                 {
                     ProductListItem pl = new ProductListItem
@@ -1985,8 +1984,8 @@ namespace BarcodeScanner.ViewModels
         public void SoundInit()
         {
             // Must run before any scan. The beep player is used in Characteristic_ValueUpdated.
-            _playerBeep.Load(GetStreamFromFile($"{"beep07"}.mp3"));
-            _playerCaution.Load(GetStreamFromFile($"{"beep06"}.mp3"));
+            _playerBeep.Load(GetStreamFromFile("beep07.mp3"));
+            _playerCaution.Load(GetStreamFromFile("beep06.mp3"));
         }
 
         public string PageTitle

@@ -310,7 +310,7 @@ namespace BarcodeScanner.ViewModels
                     TranslateExtension msg = new TranslateExtension();
                     msg.Text = AppResources.FreeWarning;
 
-                    string warningMessage = $"{msg.Text} {"\n\nCount :"} {scanCount.ToString()}";
+                    string warningMessage = $"{msg.Text} \n\nCount : {scanCount}";
 
                     await DisplayAlert("No Valid", warningMessage);
 
@@ -325,7 +325,7 @@ namespace BarcodeScanner.ViewModels
 
             if (string.IsNullOrEmpty(Settings.ServerIP))
             {
-                await App.Current.MainPage.DisplayAlert("ServerIP", $"{"Settings -> Server IP "} ", "OK");
+                await App.Current.MainPage.DisplayAlert("ServerIP", "Settings -> Server IP  ", "OK");
                 IsControlEnable = true;
                 IsBusy = false;
                 (ImportToExcelCommand as Command).ChangeCanExecute();
@@ -555,7 +555,7 @@ namespace BarcodeScanner.ViewModels
                     TranslateExtension msg = new TranslateExtension();
                     msg.Text = AppResources.FreeWarning;
 
-                    string warningMessage = $"{msg.Text} {"\n\nCount :"} {scanCount.ToString()}";
+                    string warningMessage = $"{msg.Text} \n\nCount : {scanCount}";
 
                     await DisplayAlert("No Valid", warningMessage);
 
@@ -931,7 +931,7 @@ namespace BarcodeScanner.ViewModels
                 // The inspection title format overrides the DisplayName title that was set above.
                 if (SelectedHeader.IsInspection == "Y")
                 {
-                    ScanButtonName = $"{"Scan"} ({SearchResult.Where((i)=>i.ScanDate != "").Count().ToString()})";
+                    ScanButtonName = $"Scan ({SearchResult.Where((i)=>i.ScanDate != "").Count()})";
                     PageTitle = $"({SelectedHeader.ItemCount.ToString()}/{SearchResult.Where((i) => i.ScanDate != "").Count().ToString()}) {SelectedHeader.Title}";
                 }
 
@@ -1057,7 +1057,7 @@ namespace BarcodeScanner.ViewModels
 
             if (SelectedHeader.IsInspection == "Y")
             {
-                ScanButtonName = $"{"Scan"} ({SearchResult.Where((i) => i.ScanDate != "").Count().ToString()})";
+                ScanButtonName = $"Scan ({SearchResult.Where((i) => i.ScanDate != "").Count()})";
                 PageTitle = $"({SelectedHeader.ItemCount.ToString()}/{SearchResult.Where((i) => i.ScanDate != "").Count().ToString()}) {SelectedHeader.Title}";
             }
 
@@ -1203,7 +1203,7 @@ namespace BarcodeScanner.ViewModels
                     // been scanned.
                     if (SelectedHeader.IsInspection == "Y")
                     {
-                        ScanButtonName = $"{"Scan"} ({SearchResult.Where((i) => i.ScanDate != "").Count().ToString()})";
+                        ScanButtonName = $"Scan ({SearchResult.Where((i) => i.ScanDate != "").Count()})";
                         PageTitle = $"({SelectedHeader.ItemCount.ToString()}/{SearchResult.Where((i) => i.ScanDate != "").Count().ToString()}) {SelectedHeader.Title}";
                     }
                 }
@@ -1258,8 +1258,7 @@ namespace BarcodeScanner.ViewModels
 
                 // InsertAsync's return value is treated as the new row ID, and ProductListItem.ID
                 // is set from it. A value of 0 or below means nothing was added to the list.
-                int _result = await database.InsertAsync(barcodeItemsModel);
-                result = _result;
+                result = await database.InsertAsync(barcodeItemsModel);
 
                 if (result > 0)
                 {

@@ -104,7 +104,7 @@ namespace BarcodeScanner.Views
                     // Setting Text here raises TextChanged again, so a failing entry loses one
                     // trailing character per pass until it parses or is empty; "12a" becomes "12".
                     // Empty or blank text is left alone here.
-                    if (double.TryParse(e.NewTextValue, out double val))
+                    if (double.TryParse(e.NewTextValue, out _))
                     {
                         ((Entry)sender).Text = e.NewTextValue;
                     }
@@ -119,7 +119,7 @@ namespace BarcodeScanner.Views
                 if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                 {
                     // With whole numbers only, "1.5" fails and is trimmed to "1." and then "1".
-                    if (int.TryParse(e.NewTextValue, out int val))
+                    if (int.TryParse(e.NewTextValue, out _))
                     {
                         ((Entry)sender).Text = e.NewTextValue;
                     }

@@ -146,8 +146,7 @@ namespace BarcodeScanner.Views
             {
                 if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                 {
-                    double text;
-                    bool result = double.TryParse(e.NewTextValue, out text);
+                    bool result = double.TryParse(e.NewTextValue, out _);
 
                     if (result)
                         ((Entry)sender).Text = e.NewTextValue;
@@ -159,8 +158,7 @@ namespace BarcodeScanner.Views
             {
                 if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                 {
-                    int text;
-                    bool result = int.TryParse(e.NewTextValue, out text);
+                    bool result = int.TryParse(e.NewTextValue, out _);
 
                     if (result)
                         ((Entry)sender).Text = e.NewTextValue;

@@ -106,13 +106,13 @@ namespace BarcodeScanner.Views
                     // that the latest keystroke made it invalid. Setting Text raises TextChanged
                     // again, so the shortened text is checked again. For example, "12a" becomes
                     // "12".
-                    bool isValid = Double.TryParse(e.NewTextValue, out double xt);
+                    bool isValid = Double.TryParse(e.NewTextValue, out _);
                     ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                 }
             }
             else if (!string.IsNullOrWhiteSpace(e.NewTextValue))
             {
-                bool isValid = Int32.TryParse(e.NewTextValue, out int xt);
+                bool isValid = Int32.TryParse(e.NewTextValue, out _);
                 ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
             }
         }
