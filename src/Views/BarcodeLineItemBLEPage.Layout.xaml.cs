@@ -201,7 +201,7 @@ namespace BarcodeScanner.Views
         private static ImageSource LoadImage(string resource)
         {
             // ProvideValue gets null because no XAML service provider exists when called from
-            // code.
+            // code, so the resource must be embedded in this assembly.
             return (ImageSource)new ImageResourceExtension { Source = resource }.ProvideValue(null);
         }
 

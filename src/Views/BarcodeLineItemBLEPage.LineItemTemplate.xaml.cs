@@ -15,15 +15,6 @@ namespace BarcodeScanner.Views
             InitializeComponent();
         }
 
-        private static ImageSource LoadImageResource(string source)
-        {
-            var extension = new ImageResourceExtension { Source = source };
-            // The markup extension is called directly because this view is built in code, not
-            // XAML. No service provider is passed, so the extension gets only its Source, which
-            // must name an embedded resource in this assembly.
-            return (ImageSource)extension.ProvideValue(null);
-        }
-
         /// <summary>
         /// Builds a new visual tree on each call, so every row gets its own gesture recognizers and
         /// bindings. The return type is object so the method can serve as a template factory.
@@ -52,7 +43,7 @@ namespace BarcodeScanner.Views
             // Edit button
             var editImage = new Image
             {
-                Source = LoadImageResource("BarcodeScanner.Images.pencil64.png"),
+                Source = LoadImage("BarcodeScanner.Images.pencil64.png"),
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -160,7 +151,7 @@ namespace BarcodeScanner.Views
             // Minus button
             var minusImage = new Image
             {
-                Source = LoadImageResource("BarcodeScanner.Images.minus64.png"),
+                Source = LoadImage("BarcodeScanner.Images.minus64.png"),
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -209,7 +200,7 @@ namespace BarcodeScanner.Views
             // Plus button
             var plusImage = new Image
             {
-                Source = LoadImageResource("BarcodeScanner.Images.plus64.png"),
+                Source = LoadImage("BarcodeScanner.Images.plus64.png"),
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center
             };
