@@ -18,7 +18,7 @@ using Xunit;
 
 namespace BarcodeScanner.Tests
 {
-    /// <summary>Job 2: the scan-list page (the shell's first flyout item).</summary>
+    /// <summary>The scan-list page (the shell's first flyout item).</summary>
     public class ScanListTests
     {
         static readonly string Today = DateTime.Now.ToString("yyyy-MM-dd");

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace BarcodeScanner.Tests
 {
-    /// <summary>Jobs 3 and 4: a list opened from the scan-list page, on the camera and HID pages.</summary>
+    /// <summary>A list opened from the scan-list page, on the camera and HID pages.</summary>
     public class ScanPageTests
     {
         [Fact]
