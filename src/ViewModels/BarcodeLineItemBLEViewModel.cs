@@ -1939,8 +1939,8 @@ namespace BarcodeScanner.ViewModels
                         AddInfo = addInfo
                     };
 
-                    // Any NewBarcodePosition other than Top or Bottom still saves the row, but leaves it
-                    // out of the visible list until the next reload.
+                    // Any NewBarcodePosition other than Top or Bottom still saves the row, but
+                    // leaves it out of the visible list until the next reload.
                     switch (Settings.NewBarcodePosition)
                     {
                         case (int)NewBarcodePosition.Top:

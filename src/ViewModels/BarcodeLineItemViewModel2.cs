@@ -970,8 +970,8 @@ namespace BarcodeScanner.ViewModels
                     if (Settings.IsScanDuplicate)
                     {
                         // The list is scrolled to the end where the new row will appear, Top or
-                        // Bottom. Any other value neither scrolls here nor shows
-                        // the new row in NewItemInsert.
+                        // Bottom. Any other value neither scrolls here nor shows the new row in
+                        // NewItemInsert.
                         switch (Settings.NewBarcodePosition)
                         {
                             case (int)NewBarcodePosition.Top:
