@@ -30,7 +30,8 @@ namespace BarcodeScanner.Tests
             await database.InsertHeaderAsync(header);
 
             var listViewModel = (BarcodeHeaderListViewModel)TestApp.CurrentPage.BindingContext;
-            listViewModel.LineItemTappedCommand.Execute(header);
+            // The page sets its title before it loads the (empty) lines.
+            await TestApp.RunToEnd(() => listViewModel.LineItemTappedCommand.Execute(header), "list loaded");
             await TestApp.WaitUntil(() => TestApp.CurrentPage is BarcodeLineItemBLEPage, what: "BLE page");
             var viewModel = (BarcodeLineItemBLEViewModel)TestApp.CurrentPage.BindingContext;
             await TestApp.WaitUntil(() => viewModel.PageTitle == "(0)Shelf B", what: "list loaded");
@@ -48,7 +49,7 @@ namespace BarcodeScanner.Tests
         static Task Scan(string barcode) => TestApp.WaitUntil(() => KDC280.PullTrigger(barcode), what: "scanner connected");
 
         /// <summary>Leaving the page disconnects the scanner, so the next test starts without one.</summary>
-        static Task LeavePage() => TestApp.Shell.Navigation.PopAsync();
+        static Task LeavePage() => TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the page left");
 
         [Fact]
         public async Task Search_finds_the_scanner_connects_it_saves_it_and_leaving_disconnects()
@@ -65,7 +66,8 @@ namespace BarcodeScanner.Tests
             await TestApp.WaitUntil(() => ((BluetoothScannerViewModel)popup.BindingContext).Devices.Any(), what: "scanner found");
             var scanner = ((BluetoothScannerViewModel)popup.BindingContext).Devices.Single();
             Assert.Equal("KDC280", scanner.Name);
-            devices.SelectedItem = scanner;
+            // The connect ends with its writes to the scanner, a second after it connected.
+            await TestApp.RunToEnd(() => devices.SelectedItem = scanner, "the connect");
 
             await TestApp.WaitUntil(() => !Popup.ShownPopups.Contains(popup) && !CrossBluetoothLE.Current.Adapter.IsScanning, what: "popup closed, scan stopped");
             Assert.Equal(DeviceState.Connected, KDC280.Device.State);
@@ -144,12 +146,9 @@ namespace BarcodeScanner.Tests
             viewModel.BluetothScannerSearchCommand.Execute(null);
             popup = await TestApp.WaitForPopup<BluetoothScannerSearchPage>();
             var devices = TestApp.Find<CollectionView>(popup, "DeviceList");
-            devices.SelectedItem = ((BluetoothScannerViewModel)popup.BindingContext).Devices.Single();
+            await TestApp.RunToEnd(() => devices.SelectedItem = ((BluetoothScannerViewModel)popup.BindingContext).Devices.Single(), "the connect");
             await Scan("4901234567894");
             await TestApp.WaitUntil(() => viewModel.SearchResult.Count == 1, what: "line");
-
-            // Auto-connect's command writes end a second after it connected; the page outlives them.
-            await Task.Delay(1500);
             await LeavePage();
         }
 

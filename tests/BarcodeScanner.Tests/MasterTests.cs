@@ -68,7 +68,8 @@ namespace BarcodeScanner.Tests
             popup.FindByName<Entry>("Comment").Text = "blue ink";
             MasterUi.CustomEntry(popup, "Color").Text = "Red";
             TestApp.Tap(ScanListUi.Button(popup, "OK"));
-            await TestApp.WaitUntil(() => viewModel.SearchResult.Count == 1, what: "new barcode listed");
+            // The search filters the master that the page reloads once the popup has closed.
+            await TestApp.WaitUntil(() => viewModel.SearchResult.Count == 1 && viewModel.IsControlEnable, what: "new barcode listed");
 
             var stored = await (await BarcodeDatabase.Instance).GetBarcodeAsync("4901");
             Assert.Equal(new[] { "Pen", "Office", "A-1", "blue ink" }, new[] { stored.BarcodeName, stored.Category, stored.Location, stored.Comment });
@@ -98,7 +99,7 @@ namespace BarcodeScanner.Tests
             popup.FindByName<Entry>("barcodeName").Text = "Gel pen";
             MasterUi.CustomEntry(popup, "Color").Text = "Blue";
             TestApp.Tap(ScanListUi.Button(popup, "OK"));
-            await TestApp.WaitUntil(() => viewModel.SearchResult[0].BarcodeName == "Gel pen", what: "edited row");
+            await TestApp.WaitUntil(() => viewModel.SearchResult[0].BarcodeName == "Gel pen" && viewModel.IsControlEnable, what: "edited row, master reloaded");
 
             var stored = await (await BarcodeDatabase.Instance).GetBarcodeAsync("4901");
             Assert.Equal("Gel pen", stored.BarcodeName);
@@ -251,7 +252,7 @@ namespace BarcodeScanner.Tests
             await TestApp.WaitForAlert("Add Column: This column name already exists.");
             Assert.Contains(duplicate, Popup.ShownPopups);
             duplicate.FindByName<Entry>("txtColumnName").Text = " Size ";
-            TestApp.Tap(ScanListUi.Button(duplicate, "OKAY"));
+            await TestApp.RunToEnd(() => TestApp.Tap(ScanListUi.Button(duplicate, "OKAY")), "columns reloaded");
             await TestApp.WaitUntil(() => columns.SearchResult.Count == 4 && !Popup.ShownPopups.Contains(duplicate), what: "fourth column");
             duplicate = await MasterUi.TypeColumn(columns, "5", "Size", 1);
             await TestApp.WaitUntil(() => PhonePlatform.Alerts.Count(a => a.Contains("already exists")) == 2, what: "second refusal");
@@ -284,7 +285,7 @@ namespace BarcodeScanner.Tests
             Assert.False(type.IsEnabled);
             popup.FindByName<Entry>("txtColumnName").Text = "Colour";
             popup.FindByName<Entry>("RowNumber").Text = "3";
-            TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
+            await TestApp.RunToEnd(() => TestApp.Tap(ScanListUi.Button(popup, "OKAY")), "columns reloaded");
             await TestApp.WaitUntil(() => columns.SearchResult.Count == 2 && columns.SearchResult[1].ColumnName == "Colour", what: "edited column");
             Assert.Equal(new[] { "2 Qty NUMERIC", "3 Colour TEXT" }, columns.SearchResult.Select(c => c.RowNumber + " " + c.ColumnName + " " + c.ColumnType));
 
@@ -292,7 +293,7 @@ namespace BarcodeScanner.Tests
             columns.EditTappedCommand.Execute(columns.SearchResult[1]);
             popup = await TestApp.WaitForPopup<BarcodeAddColumnsPopup>();
             popup.FindByName<Entry>("txtColumnName").Text = "Qty";
-            TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
+            await TestApp.RunToEnd(() => TestApp.Tap(ScanListUi.Button(popup, "OKAY")), "columns reloaded");
             await TestApp.WaitUntil(() => !Popup.ShownPopups.Contains(popup) && columns.IsControlEnable, what: "rename refused");
             Assert.Equal(new[] { "Qty", "Colour" }, (await (await BarcodeDatabase.Instance).GetBarcodeColumnAsync()).Select(c => c.ColumnName));
 
@@ -351,7 +352,9 @@ namespace BarcodeScanner.Tests
         /// <summary>Opens the "Barcode Master" flyout item and waits for its list.</summary>
         public static async Task<(BarcodeMasterView, BarcodeMasterViewModel)> OpenMaster(int rows)
         {
-            var page = (BarcodeMasterView)TestApp.OpenFlyoutItem(1);
+            BarcodeMasterView page = null;
+            // The page loads the master as it appears, even when it holds no rows.
+            await TestApp.RunToEnd(() => page = (BarcodeMasterView)TestApp.OpenFlyoutItem(1), "master list loaded");
             var viewModel = (BarcodeMasterViewModel)page.BindingContext;
             await TestApp.WaitUntil(() => viewModel.SearchResult.Count == rows, what: "master list");
             return (page, viewModel);
@@ -361,7 +364,8 @@ namespace BarcodeScanner.Tests
         public static async Task<BarcodeAddColumnsViewModel> OpenCustomColumns()
         {
             var (page, _) = await OpenMaster(0);
-            TestApp.Tap(TestApp.Descendants(page).OfType<Button>().Single());
+            // The pushed page loads its columns.
+            await TestApp.RunToEnd(() => TestApp.Tap(TestApp.Descendants(page).OfType<Button>().Single()), "columns listed");
             await TestApp.WaitUntil(() => TestApp.CurrentPage is BarcodeAddColumnsView, what: "custom columns page");
             return (BarcodeAddColumnsViewModel)TestApp.CurrentPage.BindingContext;
         }
@@ -374,7 +378,8 @@ namespace BarcodeScanner.Tests
             popup.FindByName<Entry>("RowNumber").Text = row;
             popup.FindByName<Entry>("txtColumnName").Text = name;
             popup.FindByName<Picker>("pickerColumnType").SelectedIndex = type;
-            TestApp.Tap(ScanListUi.Button(popup, "OKAY"));
+            // Saved and listed again, or refused with an alert.
+            await TestApp.RunToEnd(() => TestApp.Tap(ScanListUi.Button(popup, "OKAY")), "columns reloaded");
             return popup;
         }
 

@@ -91,7 +91,8 @@ namespace BarcodeScanner.Tests
             var expiry = DateTime.UtcNow.AddDays(30);
             StorePurchase.Sell("token-sale", "order-1", expiry);
 
-            TestApp.Tap(page.FindByName<Button>("SubscribeButton"));
+            // The state is shown after the sale is stored.
+            await TestApp.RunToEnd(() => TestApp.Tap(page.FindByName<Button>("SubscribeButton")), "the purchase");
 
             await TestApp.WaitUntil(() => Settings.HasPurchasedSub, what: "sale stored");
             Assert.Equal("token-sale", Settings.SubReceipt);

@@ -42,7 +42,8 @@ namespace BarcodeScanner.Tests
             popup.FindByName<Entry>("txtTitle").Text = "Shelf A";
             popup.FindByName<Entry>("txtGroupName").Text = "Store 1";
             TestApp.Tap(ScanListUi.Button(popup, "OK"));
-            await TestApp.WaitUntil(() => vm.SearchResult.Count == 1);
+            // The row is added before it is selected and the popup closes.
+            await TestApp.WaitUntil(() => vm.SearchResult.Count == 1 && vm.IsControlEnable);
 
             var shown = vm.SearchResult[0];
             var stored = await (await BarcodeDatabase.Instance).GetDataAsync<BarcodeHeaderModel>(shown.ID);

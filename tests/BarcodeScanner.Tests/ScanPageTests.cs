@@ -31,15 +31,15 @@ namespace BarcodeScanner.Tests
             var id = await ScanListUi.AddList("Shelf A", DateTime.Now.ToString("yyyy-MM-dd"), 1);
 
             Assert.IsType<BarcodeLineItemHIDPage>(await ScanPageUi.OpenList(id, "20"));
-            await TestApp.Shell.Navigation.PopAsync();
+            await TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the list recounted");
             Assert.IsType<BarcodeLineItemBLEPage>(await ScanPageUi.OpenList(id, "30"));
-            await TestApp.Shell.Navigation.PopAsync();
+            await TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the list recounted");
 
             var page = await ScanPageUi.OpenList(id, "10");
             Assert.IsType<BarcodeLineItemView2>(page);
             ScanPageUi.Camera(page).OnBarcodeDetected("0002");
             await TestApp.WaitUntil(() => ScanPageUi.Lines(page).Count == 2);
-            await TestApp.Shell.Navigation.PopAsync();
+            await TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the list recounted");
 
             var headers = ((BarcodeHeaderListViewModel)TestApp.CurrentPage.BindingContext).SearchResult;
             await TestApp.WaitUntil(() => headers.Single().ItemCount == 2, what: "the list's count");
@@ -243,11 +243,12 @@ namespace BarcodeScanner.Tests
             var page = await ScanPageUi.OpenList(id, "10");
             var export = page.ToolbarItems[2].Command;
 
-            export.Execute(null);
+            // Each export runs to its end (the page enabled again) before the next step.
+            await TestApp.RunToEnd(() => export.Execute(null), "the export");
             await TestApp.WaitUntil(() => Share.SharedFiles.Count == 1, what: "50 scans exported");
 
             await ScanListUi.AddList("Shelf B", null, 1);
-            export.Execute(null);
+            await TestApp.RunToEnd(() => export.Execute(null), "the export");
             await TestApp.WaitForAlert("No Valid");
             Assert.Contains("Count : 51", PhonePlatform.Alerts.Last());
             Assert.Single(Share.SharedFiles);
@@ -278,7 +279,8 @@ namespace BarcodeScanner.Tests
             var import = page.ToolbarItems[1].Command;
 
             FilePicker.Queue(ScanPageUi.WriteSheet("three.xlsx", new[] { "Barcode", "Barcode Name", "Qty" }, new object[] { "4901", "Pen", 3 }));
-            import.Execute(null);
+            // The first import, with its reload of the lines, ends before the second starts.
+            await TestApp.RunToEnd(() => import.Execute(null), "the import");
             await TestApp.WaitUntil(() => ScanPageUi.Lines(page).Count == 1);
 
             FilePicker.Queue(ScanPageUi.WriteSheet("nine.xlsx",
@@ -327,7 +329,7 @@ namespace BarcodeScanner.Tests
 
             Settings.NewBarcodePosition = (int)NewBarcodePosition.Bottom;
             Assert.Equal(ItemsUpdatingScrollMode.KeepLastItemInView, scrollMode(await ScanPageUi.OpenList(id, "20")));
-            await TestApp.Shell.Navigation.PopAsync();
+            await TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the list recounted");
 
             Settings.NewBarcodePosition = (int)NewBarcodePosition.Top;
             Assert.Equal(ItemsUpdatingScrollMode.KeepItemsInView, scrollMode(await ScanPageUi.OpenList(id, "20")));
@@ -377,14 +379,12 @@ namespace BarcodeScanner.Tests
             Settings.ScannerDevice = scannerDevice;
             var lists = TestApp.OpenFlyoutItem(0);
             var vm = (BarcodeHeaderListViewModel)lists.BindingContext;
-            vm.SearchCommand.Execute(null);
+            await TestApp.RunToEnd(() => vm.SearchCommand.Execute(null), "the search");
             await TestApp.WaitUntil(() => vm.SearchResult.Any(h => h.ID == headerId), what: "the list");
-            vm.LineItemTappedCommand.Execute(vm.SearchResult.First(h => h.ID == headerId));
+            // The page is pushed and has loaded its lines, which it shows after its title.
+            await TestApp.RunToEnd(() => vm.LineItemTappedCommand.Execute(vm.SearchResult.First(h => h.ID == headerId)), "the lines");
             await TestApp.WaitUntil(() => TestApp.CurrentPage != lists, what: "the scan page");
-            // The page's title is set once its lines are loaded.
-            var page = TestApp.CurrentPage;
-            await TestApp.WaitUntil(() => !string.IsNullOrEmpty(page.Title), what: "the lines");
-            return page;
+            return TestApp.CurrentPage;
         }
 
         public static IList<ProductListItem> Lines(Page page) => page.BindingContext is BarcodeLineItemHIDViewModel hid

@@ -25,7 +25,7 @@ namespace BarcodeScanner.Tests
             await database.InsertAsync(new BarcodeItemsModel { HeaderID = header.ID, Barcode = "4909876543210", BarcodeName = "Ink", OrderQty = 1 });
 
             var listViewModel = (BarcodeHeaderListViewModel)TestApp.CurrentPage.BindingContext;
-            listViewModel.LineItemTappedCommand.Execute(header);
+            await TestApp.RunToEnd(() => listViewModel.LineItemTappedCommand.Execute(header), "the lines");
             await TestApp.WaitUntil(() => TestApp.CurrentPage is BarcodeLineItemView2, what: "camera page");
             return (BarcodeLineItemViewModel2)TestApp.CurrentPage.BindingContext;
         }
@@ -41,7 +41,8 @@ namespace BarcodeScanner.Tests
                 Settings.ServerIP = "127.0.0.1";
                 var viewModel = await OpenCameraPageOnTwoLineList();
 
-                viewModel.SendToPCCommand.Execute(null);
+                // The page is enabled again after the reply's alert.
+                await TestApp.RunToEnd(() => viewModel.SendToPCCommand.Execute(null), "the send");
 
                 await TestApp.WaitForAlert("Send: Received 'Shelf A': 2 lines");
                 var received = server.Received.Single();
@@ -70,20 +71,25 @@ namespace BarcodeScanner.Tests
         [Fact]
         public async Task Subscription_sync_on_resume_and_start_follows_the_store()
         {
-            await TestApp.StartAsync();
-
             // A test's own subscribed store: the sync on start writes the state and its end date.
+            // The app starts once with it, so no other sync on start is left to write after the
+            // one on resume.
             var expiry = DateTime.UtcNow.AddDays(30);
-            Store.Subscribe("token-1", expiry);
-            Settings.SubReceipt = "token-1";
-            var app = PhonePlatform.Start();
-            await TestApp.WaitUntil(() => Settings.HasPurchasedSub && Math.Abs((Settings.SubExpirationDate - expiry).TotalSeconds) < 1, what: "sync on start");
+            var app = await TestApp.StartAsync(() =>
+            {
+                Store.Subscribe("token-1", expiry);
+                Settings.SubReceipt = "token-1";
+            });
+            // The sync's last write is its time; unset, it reads three days back.
+            await TestApp.WaitUntil(() => Settings.HasPurchasedSub && Math.Abs((Settings.SubExpirationDate - expiry).TotalSeconds) < 1
+                && Settings.SyncStatusDate > DateTime.UtcNow.AddDays(-1), what: "sync on start");
             Assert.True(Settings.IsSubValid);
 
             // The store stand-in's own answer, "not subscribed": the sync on resume closes the gate.
             Store.Reset();
+            var synced = Settings.SyncStatusDate;
             PhonePlatform.Resume(app);
-            await TestApp.WaitUntil(() => !Settings.HasPurchasedSub, what: "sync on resume");
+            await TestApp.WaitUntil(() => !Settings.HasPurchasedSub && Settings.SyncStatusDate > synced, what: "sync on resume");
             Assert.False(Settings.IsSubValid);
         }
     }

@@ -39,10 +39,12 @@ namespace BarcodeScanner.Tests
                 Assert.Equal("설정", TestApp.Shell.Items[SettingsItem].Title);
                 Assert.Equal("설정", page.Title);
 
-                ((BarcodeHeaderListViewModel)TestApp.OpenFlyoutItem(0).BindingContext).LineItemTappedCommand.Execute(header);
+                var lists = (BarcodeHeaderListViewModel)TestApp.OpenFlyoutItem(0).BindingContext;
+                await TestApp.RunToEnd(() => lists.LineItemTappedCommand.Execute(header), "the lines");
                 await TestApp.WaitUntil(() => TestApp.CurrentPage is BarcodeLineItemHIDPage, what: "HID page");
 
-                ((BarcodeLineItemHIDViewModel)TestApp.CurrentPage.BindingContext).SendToPCCommand.Execute(null);
+                var hid = (BarcodeLineItemHIDViewModel)TestApp.CurrentPage.BindingContext;
+                await TestApp.RunToEnd(() => hid.SendToPCCommand.Execute(null), "the send");
 
                 await TestApp.WaitForAlert("Send: Received 'Shelf A'");
                 Assert.Equal("Shelf A", server.Received.Single().Title);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using BarcodeScanner.Data;
 using BarcodeScanner.Models;
@@ -32,8 +33,11 @@ namespace BarcodeScanner.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
         }
 
-        /// <summary>A fresh install: no rows, no settings, nothing shown or shared; then start.</summary>
-        public static async Task<App> StartAsync()
+        /// <summary>
+        /// A fresh install: no rows, no settings, nothing shown or shared; then what the test sets
+        /// up before the start, if any; then start.
+        /// </summary>
+        public static async Task<App> StartAsync(Action beforeStart = null)
         {
             PhonePlatform.Init();
             var database = await BarcodeDatabase.Instance;
@@ -55,7 +59,11 @@ namespace BarcodeScanner.Tests
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             foreach (var popup in Popup.ShownPopups.ToList())
                 popup.Dismiss(null);
-            return PhonePlatform.Start();
+            beforeStart?.Invoke();
+            App app = null;
+            // Started once its first page has loaded its lists.
+            await RunToEnd(() => app = PhonePlatform.Start());
+            return app;
         }
 
         public static Shell Shell => (Shell)Application.Current.MainPage;
@@ -80,6 +88,60 @@ namespace BarcodeScanner.Tests
                     throw new TimeoutException("Timed out waiting" + (what == null ? "" : " for " + what));
                 await Task.Delay(20);
             }
+        }
+
+        /// <summary>
+        /// Does the user's action on the phone's main thread, then waits until every async step
+        /// the app began there for it has ended (an async lambda given to a Command or to
+        /// BeginInvokeOnMainThread, an async void handler), whether or not it leaves a mark.
+        /// </summary>
+        public static async Task RunToEnd(Action action, string what = null)
+        {
+            var mainThread = new MainThreadSteps();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(mainThread);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            await WaitUntil(() => mainThread.Steps == 0, what: what);
+        }
+
+        /// <summary>
+        /// Counts the async void steps begun on it until each ends. Their continuations run on the
+        /// thread pool, as they do without it.
+        /// </summary>
+        sealed class MainThreadSteps : SynchronizationContext
+        {
+            int steps;
+
+            public int Steps => Volatile.Read(ref steps);
+
+            public override void OperationStarted() => Interlocked.Increment(ref steps);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref steps);
+
+            public override void Post(SendOrPostCallback callback, object state) => ThreadPool.QueueUserWorkItem(_ => Send(callback, state));
+
+            public override void Send(SendOrPostCallback callback, object state)
+            {
+                var previous = Current;
+                SetSynchronizationContext(this);
+                try
+                {
+                    callback(state);
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                }
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         /// <summary>Waits for a popup of type T to be shown and returns it.</summary>
