@@ -49,7 +49,7 @@ namespace BarcodeScanner.Tests
         static Task Scan(string barcode) => TestApp.WaitUntil(() => KDC280.PullTrigger(barcode), what: "scanner connected");
 
         /// <summary>Leaving the page disconnects the scanner, so the next test starts without one.</summary>
-        static Task LeavePage() => TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the page left");
+        static Task LeavePage() => TestApp.GoBack();
 
         [Fact]
         public async Task Search_finds_the_scanner_connects_it_saves_it_and_leaving_disconnects()

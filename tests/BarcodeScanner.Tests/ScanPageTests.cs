@@ -31,15 +31,15 @@ namespace BarcodeScanner.Tests
             var id = await ScanListUi.AddList("Shelf A", DateTime.Now.ToString("yyyy-MM-dd"), 1);
 
             Assert.IsType<BarcodeLineItemHIDPage>(await ScanPageUi.OpenList(id, "20"));
-            await TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the list recounted");
+            await TestApp.GoBack();
             Assert.IsType<BarcodeLineItemBLEPage>(await ScanPageUi.OpenList(id, "30"));
-            await TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the list recounted");
+            await TestApp.GoBack();
 
             var page = await ScanPageUi.OpenList(id, "10");
             Assert.IsType<BarcodeLineItemView2>(page);
             ScanPageUi.Camera(page).OnBarcodeDetected("0002");
             await TestApp.WaitUntil(() => ScanPageUi.Lines(page).Count == 2);
-            await TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the list recounted");
+            await TestApp.GoBack();
 
             var headers = ((BarcodeHeaderListViewModel)TestApp.CurrentPage.BindingContext).SearchResult;
             await TestApp.WaitUntil(() => headers.Single().ItemCount == 2, what: "the list's count");
@@ -329,7 +329,7 @@ namespace BarcodeScanner.Tests
 
             Settings.NewBarcodePosition = (int)NewBarcodePosition.Bottom;
             Assert.Equal(ItemsUpdatingScrollMode.KeepLastItemInView, scrollMode(await ScanPageUi.OpenList(id, "20")));
-            await TestApp.RunToEnd(() => TestApp.Shell.Navigation.PopAsync(), "the list recounted");
+            await TestApp.GoBack();
 
             Settings.NewBarcodePosition = (int)NewBarcodePosition.Top;
             Assert.Equal(ItemsUpdatingScrollMode.KeepItemsInView, scrollMode(await ScanPageUi.OpenList(id, "20")));

@@ -71,6 +71,12 @@ namespace BarcodeScanner.Tests
         /// <summary>The page the shell shows now (the top of its navigation stack).</summary>
         public static Page CurrentPage => Shell.CurrentPage;
 
+        /// <summary>
+        /// Closes the top page as the back button does, and waits until what its closing began has
+        /// ended (the scan list recounting the list it closed).
+        /// </summary>
+        public static Task GoBack() => RunToEnd(() => Shell.Navigation.PopAsync(), "the page closed");
+
         /// <summary>Opens a flyout item by its position and returns its page.</summary>
         public static Page OpenFlyoutItem(int index)
         {
